@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Code.Game.Larping
+{
+    public static class Quaternion
+    {
+        public static UnityEngine.Quaternion Larp(UnityEngine.Quaternion a, UnityEngine.Quaternion b, float t)
+        {
+            return UnityEngine.Quaternion.Lerp(a, b, t);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Code.Game.Minigames.MusicGame
+{
+    public enum MusicMinigameTrackType
+    {
+        OverworldDefault
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Code.Game.Minigames.MusicGame.UI
+{
+    public class BeatLineZone : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Code.Game.TestingLevel
+{
+    [System.Serializable]
+    public struct TestingLevelData
+    {
+        public Transform playerSpawnPoint;
+    }
+}

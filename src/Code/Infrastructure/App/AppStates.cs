@@ -1,0 +1,9 @@
+namespace Code.Infrastructure.App
+{
+    public enum AppStates
+    {
+        Testing,
+        BattleState,
+        MusicMinigame
+    }
+}

@@ -1,0 +1,10 @@
+namespace Code.Infrastructure.Audio
+{
+    public enum AudioLODLevel
+    {
+        Interior,
+        Close,
+        Distant,
+        Far
+    }
+}

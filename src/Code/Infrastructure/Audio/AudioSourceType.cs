@@ -1,0 +1,8 @@
+namespace Code.Infrastructure.Audio
+{
+    public enum AudioSourceType
+    {
+        Full3D,
+        NoBlend
+    }
+}
