@@ -27,7 +27,7 @@ namespace Code.Infrastructure.Utils
 
             RenderPipelineManager.beginContextRendering += OnBeginContextRendering;
 
-            Camera.onPreCull += OnPreCullLegacy;
+            UnityEngine.Camera.onPreCull += OnPreCullLegacy;
 
             _isInitialized = true;
         }
@@ -64,12 +64,12 @@ namespace Code.Infrastructure.Utils
             _activeBoxes.Clear();
         }
 
-        private static void OnBeginContextRendering(ScriptableRenderContext context, List<Camera> cameras)
+        private static void OnBeginContextRendering(ScriptableRenderContext context, List<UnityEngine.Camera> cameras)
         {
             RenderHitboxes();
         }
 
-        private static void OnPreCullLegacy(Camera cam)
+        private static void OnPreCullLegacy(UnityEngine.Camera cam)
         {
             if (GraphicsSettings.currentRenderPipeline == null)
             {

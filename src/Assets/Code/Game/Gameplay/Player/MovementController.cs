@@ -41,11 +41,11 @@ namespace Code.Game.Gameplay.Player
 
         [TabGroup("Misc")]
         public List<Collider> IgnoredColliders = new List<Collider>();
-        public Vector3 InternalVelocityAdd { get; private set; } = Vector3.zero;
+        public Vector3 InternalVelocityAdd { get; set; } = Vector3.zero;
         [Unity.VisualScripting.DoNotSerialize]
         public bool Freeze = false;
-        public Vector3 MoveInputVector { get; private set; }
-        public Vector3 LookInputVector { get; private set; }
+        public Vector3 MoveInputVector { get; set; }
+        public Vector3 LookInputVector { get; set; }
 
         private void Awake()
         {

@@ -1,5 +1,4 @@
 using TinyGoose.Tremble;
-using UnityEditor;
 using UnityEngine;
 
 namespace Code.Game.OfficeGame.Location

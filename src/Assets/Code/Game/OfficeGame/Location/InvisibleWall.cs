@@ -1,6 +1,5 @@
 using System;
 using TinyGoose.Tremble;
-using UnityEditor;
 using UnityEngine;
 
 namespace Code.Game.OfficeGame.Location

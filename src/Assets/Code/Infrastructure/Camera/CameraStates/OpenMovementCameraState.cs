@@ -1,4 +1,3 @@
-using Code.Implementations;
 using Code.Infrastructure.Camera;
 using Code.Infrastructure.Camera.CameraStates;
 using Code.Infrastructure.Generators;

@@ -1,6 +1,5 @@
 using Code.OfficeGame.BattleMode.HitBoxes;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace Code.OfficeGame.BattleMode.Actions.Attacks
 {

@@ -1,5 +1,4 @@
 using Code.Infrastructure.App;
-using Code.Infrastructure.Eventor;
 using Code.Infrastructure.Generators;
 using Code.Infrastructure.Input;
 using Code.Infrastructure.StateMachine;

@@ -1,0 +1,9 @@
+using Cysharp.Threading.Tasks;
+
+namespace Code.Infrastructure.Audio
+{
+    public interface IAudioSourcePoolInitializer
+    {
+        UniTask LoadConfigs();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Code.Infrastructure.Camera
+{
+    public enum CameraMode
+    {
+        None,
+        OpenMovement,
+        BattleMode
+    }
+}

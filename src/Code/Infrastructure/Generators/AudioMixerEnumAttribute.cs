@@ -1,0 +1,9 @@
+using System;
+
+namespace Code.Infrastructure.Generators
+{
+    [AttributeUsage(AttributeTargets.Enum)]
+    public class AudioMixerEnumAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Code.Infrastructure.Input
+{
+    public enum ActionMappings
+    {
+        Debug,
+        OpenMovement,
+        BattleMode,
+        MusicMinigame,
+        UI
+    }
+}

@@ -1,0 +1,7 @@
+namespace Code.Infrastructure.Input
+{
+    public enum ActionMaps
+    {
+        Gameplay = (int)ActionMappings.OpenMovement
+    }
+}

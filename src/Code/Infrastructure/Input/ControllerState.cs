@@ -1,0 +1,7 @@
+namespace Code.Infrastructure.Input
+{
+    public enum ControllerState
+    {
+        Gameplay = (int)ActionMappings.BattleMode
+    }
+}

@@ -1,0 +1,8 @@
+namespace Code.Infrastructure.Input.Events
+{
+    public enum PressType
+    {
+        Down,
+        Up
+    }
+}

@@ -1,0 +1,12 @@
+namespace Code.Infrastructure.Input
+{
+    public enum GameComponent
+    {
+        Battle,
+        BattleConfirm,
+        Generic,
+        Shoot,
+        BattleCamera,
+        Look
+    }
+}

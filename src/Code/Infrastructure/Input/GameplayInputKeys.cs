@@ -1,0 +1,8 @@
+namespace Code.Infrastructure.Input
+{
+    public enum GameplayInputKeys
+    {
+        Movement,
+        Look
+    }
+}

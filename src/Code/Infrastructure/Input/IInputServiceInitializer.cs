@@ -1,0 +1,9 @@
+using Cysharp.Threading.Tasks;
+
+namespace Code.Infrastructure.Input
+{
+    public interface IInputServiceInitializer
+    {
+        UniTask LoadConfigs();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Code.Infrastructure.Input
+{
+    public enum InputContext
+    {
+        MusicMinigame = (int)ActionMappings.MusicMinigame
+    }
+}

@@ -1,0 +1,9 @@
+using Cysharp.Threading.Tasks;
+
+namespace Code.Infrastructure.Particles
+{
+    public interface IParticleLoaderInitializer
+    {
+        UniTask LoadConfigs();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Code.Infrastructure.Particles
+{
+    public enum ParticlePartition
+    {
+        HitParticles
+    }
+}

@@ -1,0 +1,9 @@
+using Cysharp.Threading.Tasks;
+
+namespace Code.Infrastructure.SceneLoader
+{
+    public interface ICustomSceneManagerInitializer
+    {
+        UniTask LoadConfigs();
+    }
+}

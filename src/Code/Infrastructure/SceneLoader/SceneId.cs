@@ -1,0 +1,11 @@
+namespace Code.Infrastructure.SceneLoader
+{
+    public enum SceneId
+    {
+        Testing,
+        FirstTestingSegment,
+        SecondTestingSegment,
+        Battle,
+        MusicMinigame
+    }
+}

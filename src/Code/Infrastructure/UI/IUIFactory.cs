@@ -1,0 +1,13 @@
+using Cysharp.Threading.Tasks;
+using UnityEngine;
+
+namespace Code.Infrastructure.UI
+{
+    public interface IUIFactory
+    {
+        Canvas GameplayCanvas { get; }
+        Canvas Canvas { get; }
+
+        UniTask<UIPanel> LoadPanel(UIPanelType panelType, bool gameplayCanvas = false, Transform parent = null);
+    }
+}

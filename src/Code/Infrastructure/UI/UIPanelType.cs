@@ -1,0 +1,9 @@
+namespace Code.Infrastructure.UI
+{
+    public enum UIPanelType
+    {
+        MusicMinigame,
+        BattleActionDecision,
+        BattleTimeline
+    }
+}

@@ -1,0 +1,7 @@
+namespace Code.Infrastructure.Volume
+{
+    public enum VolumeId
+    {
+        Default
+    }
+}

@@ -1,0 +1,9 @@
+namespace Code.OfficeGame.BattleMode.Actions
+{
+    public enum BattleActionDecisionResultCode
+    {
+        Deciding,
+        Decided,
+        CancelDecision
+    }
+}
