@@ -59,7 +59,7 @@ namespace Example
                     InputSystem.QueueCancel(words[1]);
                     break;
                 case "click":
-                    var button = Object.FindObjectsByType<Button>().FirstOrDefault(b => b.name == argument && b.isActiveAndEnabled)
+                    var button = Object.FindObjectsByType<Button>().FirstOrDefault(b => b.name == argument && b.isActiveAndEnabled && b.IsInteractable())
                                  ?? throw new InvalidOperationException($"No active button named {argument}");
                     button.onClick.Invoke();
                     EngineLoop.Pump();
@@ -101,7 +101,7 @@ namespace Example
         }
 
         private static GameObject[] AllObjects() =>
-            Object.FindObjectsByType<Transform>(FindObjectsSortMode.InstanceID)
+            Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.InstanceID)
                 .Select(t => t.gameObject).ToArray();
 
         private static string Format(Vector3 v) =>

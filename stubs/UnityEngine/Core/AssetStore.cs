@@ -177,7 +177,11 @@ internal sealed class TreeBuilder
             c = (Component)Activator.CreateInstance(type, true);
             go.AttachComponent(c);
         }
-        if (entry.TryGetProperty("enabled", out var enabled) && c is Behaviour b) b._behaviourEnabled = enabled.GetBoolean();
+        if (entry.TryGetProperty("enabled", out var enabled))
+        {
+            if (c is Behaviour b) b._behaviourEnabled = enabled.GetBoolean();
+            else type.GetProperty("enabled")?.SetValue(c, enabled.GetBoolean());
+        }
         if (entry.TryGetProperty("fields", out var fields)) _pending.Add((c, fields, $"{path} {type.Name}"));
     }
 

@@ -20,6 +20,12 @@ public enum HideFlags
     HideAndDontSave = 61
 }
 
+public enum FindObjectsInactive
+{
+    Exclude,
+    Include
+}
+
 public enum FindObjectsSortMode
 {
     None,
@@ -105,10 +111,13 @@ public class Object
 
     public static T[] FindObjectsByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None);
 
-    public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
+    public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object =>
+        FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
+
+    public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
     {
         var found = new List<T>();
-        foreach (var go in SceneManager.LiveObjects())
+        foreach (var go in SceneManager.LiveObjects(findObjectsInactive == FindObjectsInactive.Include))
         {
             if (go is T t) found.Add(t);
             found.AddRange(go._components.OfType<T>());

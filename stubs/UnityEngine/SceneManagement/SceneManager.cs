@@ -120,10 +120,10 @@ public static class SceneManager
         return operation;
     }
 
-    internal static IEnumerable<GameObject> LiveObjects()
+    internal static IEnumerable<GameObject> LiveObjects(bool includeInactive = false)
     {
         var scenes = _dontDestroy == null ? _loaded.ToList() : _loaded.Append(_dontDestroy).ToList();
-        return scenes.SelectMany(s => s.roots.ToList()).SelectMany(r => r.SelfAndDescendants()).Where(g => g.activeInHierarchy).ToList();
+        return scenes.SelectMany(s => s.roots.ToList()).SelectMany(r => r.SelfAndDescendants()).Where(g => includeInactive || g.activeInHierarchy).ToList();
     }
 
     private static void Unload(SceneData data)
