@@ -77,8 +77,8 @@ namespace Example
 
         public static string Show(string name)
         {
-            var target = AllObjects().FirstOrDefault(g => g.name == name)
-                         ?? AllObjects().FirstOrDefault(g => g.name == name + "(Clone)");
+            var target = AllObjects().OrderByDescending(g => g.activeInHierarchy)
+                .FirstOrDefault(g => g.name == name || g.name == name + "(Clone)");
             if (target == null)
                 return $"{name} not found";
 
