@@ -83,5 +83,17 @@ namespace Tests
             Assert.Contains("Entity Enemy is real ready", output);
             Assert.Contains("HitParticles active=True", output);
         }
+
+        [Fact]
+        public void AHitInThePreviewLeavesTheEnemyItsActionShownAsPrevious()
+        {
+            var output = Run(Script(new[] { "click PlayerAttackMMA", "frames 2" }.Concat(AimDown).Concat(new[]
+            {
+                "perform BattleMode/Shoot", "frames 1", "perform BattleMode/Battle", "frames 30",
+                "perform BattleMode/BattleConfirm", "frames 5", "show BattleTimelinePanel"
+            }).ToArray()));
+
+            Assert.Equal(new[] { "FrameText: Frame 0", "PreviousActionText: Previous: Stugger" }, Details(output, "BattleTimelinePanel"));
+        }
     }
 }
