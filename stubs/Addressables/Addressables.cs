@@ -11,22 +11,15 @@ namespace UnityEngine.AddressableAssets
 {
     public class InvalidKeyException : Exception
     {
-        public InvalidKeyException(object key, Type type)
-            : base($"No asset found for Key={key}, Type={type?.FullName}")
+        public InvalidKeyException(object key, Type type) : base($"No asset found for Key={key}, Type={type?.FullName}")
         {
-            Key = key;
-            Type = type;
         }
-
-        public object Key { get; }
-        public Type Type { get; }
     }
 
     [Serializable]
     public class AssetReference
     {
         [SerializeField] private string m_AssetGUID;
-        private Action _release;
 
         public AssetReference()
         {
@@ -37,35 +30,12 @@ namespace UnityEngine.AddressableAssets
             m_AssetGUID = guid;
         }
 
-        public virtual string AssetGUID => m_AssetGUID;
-        public virtual object RuntimeKey => m_AssetGUID ?? "";
-
-        public virtual bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(m_AssetGUID);
-
-        public virtual AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
-        {
-            if (_release != null)
-            {
-                throw new InvalidOperationException($"Attempting to load AssetReference that has already been loaded: {RuntimeKey}");
-            }
-            var handle = Addressables.LoadAssetAsync<TObject>(RuntimeKey);
-            _release = handle.Release;
-            return handle;
-        }
-
-        public virtual AsyncOperationHandle<GameObject> InstantiateAsync(Transform parent = null, bool instantiateInWorldSpace = false) =>
-            Addressables.InstantiateAsync(RuntimeKey, parent, instantiateInWorldSpace);
-
-        public virtual void ReleaseAsset()
-        {
-            _release?.Invoke();
-            _release = null;
-        }
+        public object RuntimeKey => m_AssetGUID ?? "";
     }
 
     public static class Addressables
     {
-        private static readonly HashSet<GameObject> _instances = new HashSet<GameObject>();
+        private static readonly HashSet<GameObject> _instances = new();
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
@@ -73,33 +43,23 @@ namespace UnityEngine.AddressableAssets
             return Start(() => Load<TObject>(address));
         }
 
-        public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(object key, Action<TObject> callback = null)
+        public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(object key)
         {
             var label = KeyOf(key);
             return Start<IList<TObject>>(() =>
             {
                 var assets = Addresses(label).Select(AssetStore.Load).OfType<TObject>().ToList();
-                if (assets.Count == 0)
-                {
-                    throw new InvalidKeyException(label, typeof(TObject));
-                }
-                foreach (var asset in assets)
-                {
-                    callback?.Invoke(asset);
-                }
-                return assets;
+                return assets.Count > 0 ? assets : throw new InvalidKeyException(label, typeof(TObject));
             });
         }
 
         public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(object key)
         {
             var label = KeyOf(key);
-            return Start<IList<IResourceLocation>>(() =>
-                Addresses(label).Select(a => (IResourceLocation)new ResourceLocation(a)).ToList());
+            return Start<IList<IResourceLocation>>(() => Addresses(label).Select(a => (IResourceLocation)new ResourceLocation(a)).ToList());
         }
 
-        public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null,
-            bool instantiateInWorldSpace = false, bool trackHandle = true)
+        public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null, bool instantiateInWorldSpace = false, bool trackHandle = true)
         {
             var address = KeyOf(key);
             return Start(() =>
@@ -113,80 +73,49 @@ namespace UnityEngine.AddressableAssets
         public static void Release<TObject>(AsyncOperationHandle<TObject> handle)
         {
             if (!handle.IsValid())
-            {
                 return;
-            }
             handle.Op.Released = true;
             if (handle.Op.Result is GameObject instance)
-            {
                 ReleaseInstance(instance);
-            }
         }
 
         public static bool ReleaseInstance(GameObject instance)
         {
             if (instance is null || !_instances.Remove(instance))
-            {
                 return false;
-            }
             if (instance != null)
-            {
                 Object.Destroy(instance);
-            }
             return true;
         }
 
-        public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single,
-            bool activateOnLoad = true)
+        public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single)
         {
-            if (!activateOnLoad)
-            {
-                throw new NotSupportedException("Addressables stand-in: scenes always activate on load");
-            }
             var address = KeyOf(key);
             var op = new AsyncOp<SceneInstance>();
             if (address == null || !AssetStore.Exists(address))
-            {
                 EngineLoop.Enqueue(EnginePhase.Update, () => op.Fail(new InvalidKeyException(key, typeof(SceneInstance))));
-            }
             else
-            {
-                SceneManager.LoadSceneAsync(address, loadMode).completed += _ => op.Succeed(new SceneInstance { Scene = LoadedScene(address) });
-            }
-            return new AsyncOperationHandle<SceneInstance>(op);
-        }
-
-        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(AsyncOperationHandle<SceneInstance> handle, bool autoReleaseHandle = true)
-        {
-            var op = new AsyncOp<SceneInstance>();
-            handle.Completed += h =>
-            {
-                Unload(h.Status == AsyncOperationStatus.Succeeded ? h.Result : default, op);
-                if (autoReleaseHandle)
+                SceneManager.LoadSceneAsync(address, loadMode).completed += _ => op.Succeed(new SceneInstance
                 {
-                    h.Op.Released = true;
-                }
-            };
-            return new AsyncOperationHandle<SceneInstance>(op);
+                    Scene = Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt).LastOrDefault(s => s.isLoaded && s.path == address)
+                });
+            return new(op);
         }
 
-        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(SceneInstance scene)
+        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(AsyncOperationHandle<SceneInstance> handle)
         {
             var op = new AsyncOp<SceneInstance>();
-            Unload(scene, op);
-            return new AsyncOperationHandle<SceneInstance>(op);
-        }
-
-        private static void Unload(SceneInstance scene, AsyncOp<SceneInstance> op)
-        {
-            if (scene.Scene.isLoaded)
+            var loading = handle.Valid;
+            loading.AddCallback(() =>
             {
-                SceneManager.UnloadSceneAsync(scene.Scene).completed += _ => op.Succeed(scene);
-            }
-            else
-            {
-                EngineLoop.Enqueue(EnginePhase.Update, () => op.Succeed(scene));
-            }
+                var scene = loading.Status == AsyncOperationStatus.Succeeded ? loading.Result : default;
+                if (scene.Scene.isLoaded)
+                    SceneManager.UnloadSceneAsync(scene.Scene).completed += _ => op.Succeed(scene);
+                else
+                    EngineLoop.Enqueue(EnginePhase.Update, () => op.Succeed(scene));
+                loading.Released = true;
+            });
+            return new(op);
         }
 
         private static AsyncOperationHandle<T> Start<T>(Func<T> work)
@@ -206,41 +135,21 @@ namespace UnityEngine.AddressableAssets
                 }
                 op.Succeed(result);
             });
-            return new AsyncOperationHandle<T>(op);
+            return new(op);
         }
 
-        private static TObject Load<TObject>(string address)
-        {
-            if (address != null && AssetStore.Exists(address) && AssetStore.Load(address) is TObject asset)
-            {
-                return asset;
-            }
-            throw new InvalidKeyException(address, typeof(TObject));
-        }
+        private static TObject Load<TObject>(string address) =>
+            address != null && AssetStore.Exists(address) && AssetStore.Load(address) is TObject asset ? asset : throw new InvalidKeyException(address, typeof(TObject));
 
         private static IEnumerable<string> Addresses(string label)
         {
             if (string.IsNullOrEmpty(label))
-            {
                 return Array.Empty<string>();
-            }
             var addresses = AssetStore.AddressesWithLabel(label);
             return addresses.Count == 0 && AssetStore.Exists(label) ? new[] { label } : addresses;
         }
 
         private static string KeyOf(object key) => key is AssetReference reference ? reference.RuntimeKey as string : key as string;
 
-        private static Scene LoadedScene(string address)
-        {
-            for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
-            {
-                var scene = SceneManager.GetSceneAt(i);
-                if (scene.isLoaded && scene.path == address)
-                {
-                    return scene;
-                }
-            }
-            return default;
-        }
     }
 }

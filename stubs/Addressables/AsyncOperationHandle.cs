@@ -3,28 +3,21 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus
-    {
-        None,
-        Succeeded,
-        Failed
-    }
+    public enum AsyncOperationStatus { None, Succeeded, Failed }
 
     internal sealed class AsyncOp<T>
     {
-        private readonly TaskCompletionSource<T> _tcs = new TaskCompletionSource<T>();
-        private readonly List<(Delegate key, Action run)> _callbacks = new List<(Delegate, Action)>();
+        private readonly TaskCompletionSource<T> _tcs = new();
+        private readonly List<Action> _callbacks = new();
 
         public AsyncOperationStatus Status;
         public T Result;
-        public Exception Error;
         public bool Released;
         public bool IsDone => Status != AsyncOperationStatus.None;
         public Task<T> Task => _tcs.Task;
@@ -34,29 +27,24 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             Result = result;
             Status = AsyncOperationStatus.Succeeded;
             Finish();
+            _tcs.TrySetResult(result);
         }
 
         public void Fail(Exception error)
         {
-            Error = error;
             Status = AsyncOperationStatus.Failed;
             Debug.LogError($"Addressables: {error.Message}");
             Finish();
+            _tcs.TrySetException(error);
         }
 
-        public void AddCallback(Delegate key, Action run)
+        public void AddCallback(Action run)
         {
             if (IsDone)
-            {
                 EngineLoop.Enqueue(EnginePhase.Update, run);
-            }
             else
-            {
-                _callbacks.Add((key, run));
-            }
+                _callbacks.Add(run);
         }
-
-        public void RemoveCallback(Delegate key) => _callbacks.RemoveAll(c => c.key == key);
 
         private void Finish()
         {
@@ -64,7 +52,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             {
                 try
                 {
-                    callback.run();
+                    callback();
                 }
                 catch (Exception e)
                 {
@@ -72,51 +60,27 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
                 }
             }
             _callbacks.Clear();
-            if (Error != null)
-            {
-                _tcs.TrySetException(Error);
-            }
-            else
-            {
-                _tcs.TrySetResult(Result);
-            }
         }
     }
 
     public struct AsyncOperationHandle<TObject>
     {
-        private readonly AsyncOp<TObject> _op;
-
         internal AsyncOperationHandle(AsyncOp<TObject> op)
         {
-            _op = op;
+            Op = op;
         }
 
-        internal AsyncOp<TObject> Op => _op;
-        public bool IsDone => !IsValid() || _op.IsDone;
+        internal AsyncOp<TObject> Op { get; }
+        internal AsyncOp<TObject> Valid => IsValid() ? Op : throw new InvalidOperationException("Addressables: attempting to use an invalid operation handle");
+        public bool IsDone => !IsValid() || Op.IsDone;
         public AsyncOperationStatus Status => Valid.Status;
         public TObject Result => Valid.Result;
-        public Exception OperationException => Valid.Error;
-        public Task<TObject> Task => Valid.Task;
 
-        private AsyncOp<TObject> Valid =>
-            IsValid() ? _op : throw new InvalidOperationException("Addressables: attempting to use an invalid operation handle");
-
-        public event Action<AsyncOperationHandle<TObject>> Completed
-        {
-            add
-            {
-                var self = this;
-                Valid.AddCallback(value, () => value(self));
-            }
-            remove => _op?.RemoveCallback(value);
-        }
-
-        public bool IsValid() => _op != null && !_op.Released;
+        public bool IsValid() => Op != null && !Op.Released;
 
         public void Release() => Addressables.Release(this);
 
-        public TaskAwaiter<TObject> GetAwaiter() => Task.GetAwaiter();
+        public TaskAwaiter<TObject> GetAwaiter() => Valid.Task.GetAwaiter();
     }
 }
 
@@ -132,20 +96,10 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
 {
     public interface IResourceLocation
     {
-        string InternalId { get; }
         string PrimaryKey { get; }
     }
 
-    internal sealed class ResourceLocation : IResourceLocation
-    {
-        public ResourceLocation(string address)
-        {
-            InternalId = PrimaryKey = address;
-        }
-
-        public string InternalId { get; }
-        public string PrimaryKey { get; }
-    }
+    internal sealed record ResourceLocation(string PrimaryKey) : IResourceLocation;
 }
 
 namespace Cysharp.Threading.Tasks

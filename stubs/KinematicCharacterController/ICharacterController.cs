@@ -14,7 +14,6 @@ namespace KinematicCharacterController
         void OnGroundHit(Collider hitCollider, Vector3 hitNormal, Vector3 hitPoint, ref HitStabilityReport hitStabilityReport);
         void OnMovementHit(Collider hitCollider, Vector3 hitNormal, Vector3 hitPoint, ref HitStabilityReport hitStabilityReport);
         void ProcessHitStabilityReport(Collider hitCollider, Vector3 hitNormal, Vector3 hitPoint, Vector3 atCharacterPosition, Quaternion atCharacterRotation, ref HitStabilityReport hitStabilityReport);
-        void OnDiscreteCollisionDetected(Collider hitCollider);
     }
 
     public struct HitStabilityReport
@@ -27,7 +26,5 @@ namespace KinematicCharacterController
         public bool FoundAnyGround;
         public bool IsStableOnGround;
         public Vector3 GroundNormal;
-        public Vector3 GroundPoint;
-        public Collider GroundCollider;
     }
 }

@@ -27,7 +27,6 @@ namespace KinematicCharacterController
         public Vector3 Velocity => BaseVelocity;
         public Vector3 CharacterUp => TransientRotation * Vector3.up;
         public Vector3 CharacterForward => TransientRotation * Vector3.forward;
-        public Vector3 CharacterRight => TransientRotation * new Vector3(1f, 0f, 0f);
 
         private float Radius => Capsule != null ? Capsule.radius : 0.5f;
         private float MidHeight => Capsule != null ? Capsule.height * 0.5f : 1f;
@@ -35,10 +34,7 @@ namespace KinematicCharacterController
         private void Awake()
         {
             if (Capsule == null)
-            {
                 Capsule = GetComponent<CapsuleCollider>();
-            }
-
             TransientPosition = transform.position;
             TransientRotation = transform.rotation;
             GroundingStatus.GroundNormal = CharacterUp;
@@ -48,13 +44,11 @@ namespace KinematicCharacterController
         private void OnEnable()
         {
             KinematicCharacterSystem.EnsureCreation();
-            KinematicCharacterSystem.RegisterCharacterMotor(this);
+            if (!KinematicCharacterSystem.CharacterMotors.Contains(this))
+                KinematicCharacterSystem.CharacterMotors.Add(this);
         }
 
-        private void OnDisable()
-        {
-            KinematicCharacterSystem.UnregisterCharacterMotor(this);
-        }
+        private void OnDisable() => KinematicCharacterSystem.CharacterMotors.Remove(this);
 
         public void SetPosition(Vector3 position, bool bypassInterpolation = true)
         {
@@ -75,10 +69,7 @@ namespace KinematicCharacterController
             TransientRotation = rotation;
         }
 
-        public void SetTransientPosition(Vector3 newPos)
-        {
-            TransientPosition = newPos;
-        }
+        public void SetTransientPosition(Vector3 newPos) => TransientPosition = newPos;
 
         public void MoveCharacter(Vector3 toPosition)
         {
@@ -86,26 +77,19 @@ namespace KinematicCharacterController
             _movePositionTarget = toPosition;
         }
 
-        public Vector3 GetDirectionTangentToSurface(Vector3 direction, Vector3 surfaceNormal)
-        {
-            Vector3 directionRight = Vector3.Cross(direction, CharacterUp);
-            return Vector3.Cross(surfaceNormal, directionRight).normalized;
-        }
+        public Vector3 GetDirectionTangentToSurface(Vector3 direction, Vector3 surfaceNormal) =>
+            Vector3.Cross(surfaceNormal, Vector3.Cross(direction, CharacterUp)).normalized;
 
         public void UpdatePhase1(float deltaTime)
         {
             if (CharacterController == null)
-            {
                 return;
-            }
-
             CharacterController.BeforeCharacterUpdate(deltaTime);
             if (_movePositionDirty)
             {
                 _movePositionDirty = false;
                 Move(_movePositionTarget - TransientPosition, false);
             }
-
             LastGroundingStatus = GroundingStatus;
             ProbeGround();
             CharacterController.PostGroundingUpdate(deltaTime);
@@ -114,10 +98,7 @@ namespace KinematicCharacterController
         public void UpdatePhase2(float deltaTime)
         {
             if (CharacterController == null)
-            {
                 return;
-            }
-
             Quaternion rotation = TransientRotation;
             CharacterController.UpdateRotation(ref rotation, deltaTime);
             TransientRotation = rotation;
@@ -125,10 +106,7 @@ namespace KinematicCharacterController
             CharacterController.UpdateVelocity(ref velocity, deltaTime);
             BaseVelocity = velocity;
             if (BaseVelocity.sqrMagnitude > 0f)
-            {
                 Move(BaseVelocity * deltaTime, true);
-            }
-
             CharacterController.AfterCharacterUpdate(deltaTime);
         }
 
@@ -138,22 +116,13 @@ namespace KinematicCharacterController
             float reach = LastGroundingStatus.IsStableOnGround ? Mathf.Max(Radius, MaxStepHeight) : MinGroundProbe;
             GroundingStatus = new CharacterGroundingReport { GroundNormal = up };
             if (!Cast(TransientPosition + up * MaxStepHeight, -up, MaxStepHeight + reach, ~0, out RaycastHit hit))
-            {
                 return;
-            }
-
             var report = new HitStabilityReport { IsStable = Vector3.Dot(hit.normal, up) > MinStableDot };
             CharacterController.ProcessHitStabilityReport(hit.collider, hit.normal, hit.point, TransientPosition, TransientRotation, ref report);
             CharacterController.OnGroundHit(hit.collider, hit.normal, hit.point, ref report);
-            GroundingStatus.FoundAnyGround = true;
-            GroundingStatus.IsStableOnGround = report.IsStable;
-            GroundingStatus.GroundNormal = hit.normal;
-            GroundingStatus.GroundPoint = hit.point;
-            GroundingStatus.GroundCollider = hit.collider;
+            GroundingStatus = new CharacterGroundingReport { FoundAnyGround = true, IsStableOnGround = report.IsStable, GroundNormal = hit.normal };
             if (report.IsStable)
-            {
                 TransientPosition += up * Vector3.Dot(hit.point - TransientPosition, up);
-            }
         }
 
         private void Move(Vector3 delta, bool projectVelocity)
@@ -165,26 +134,20 @@ namespace KinematicCharacterController
             if (length > 0f)
             {
                 Vector3 direction = flat / length;
-                int environment = 1 << LayerMask.NameToLayer("Environment");
-                if (Cast(TransientPosition + up * MidHeight, direction, length + Radius, environment, out RaycastHit wall)
+                if (Cast(TransientPosition + up * MidHeight, direction, length + Radius, 1 << LayerMask.NameToLayer("Environment"), out RaycastHit wall)
                     && Vector3.Dot(wall.normal, direction) < 0f)
                 {
                     flat = direction * Mathf.Max(0f, wall.distance - Radius);
                     OnHit(wall, projectVelocity);
                 }
             }
-
             Vector3 position = TransientPosition + flat;
-            if (rise < 0f && Cast(position + up * MaxStepHeight, -up, MaxStepHeight - rise, ~0, out RaycastHit floor))
+            if (rise < 0f && Cast(position + up * MaxStepHeight, -up, MaxStepHeight - rise, ~0, out RaycastHit floor)
+                && Vector3.Dot(floor.point - position, up) is float floorRise && floorRise > rise)
             {
-                float floorRise = Vector3.Dot(floor.point - position, up);
-                if (floorRise > rise)
-                {
-                    rise = floorRise;
-                    OnHit(floor, projectVelocity);
-                }
+                rise = floorRise;
+                OnHit(floor, projectVelocity);
             }
-
             TransientPosition = position + up * rise;
         }
 
@@ -193,9 +156,7 @@ namespace KinematicCharacterController
             var report = new HitStabilityReport { IsStable = Vector3.Dot(hit.normal, CharacterUp) > MinStableDot };
             CharacterController.OnMovementHit(hit.collider, hit.normal, hit.point, ref report);
             if (projectVelocity && Vector3.Dot(BaseVelocity, hit.normal) < 0f)
-            {
                 BaseVelocity = Vector3.ProjectOnPlane(BaseVelocity, hit.normal);
-            }
         }
 
         private bool Cast(Vector3 origin, Vector3 direction, float distance, int layerMask, out RaycastHit closest)
@@ -206,32 +167,22 @@ namespace KinematicCharacterController
             for (int i = 0; i < count; i++)
             {
                 Collider collider = Hits[i].collider;
-                if (collider == null || collider.isTrigger || IsOwn(collider)
-                    || !CharacterController.IsColliderValidForCollisions(collider))
-                {
+                if (collider == null || collider.isTrigger || IsOwn(collider) || !CharacterController.IsColliderValidForCollisions(collider))
                     continue;
-                }
-
                 if (!found || Hits[i].distance < closest.distance)
                 {
                     closest = Hits[i];
                     found = true;
                 }
             }
-
             return found;
         }
 
         private bool IsOwn(Collider collider)
         {
             for (Transform t = collider.transform; t != null; t = t.parent)
-            {
                 if (t == transform)
-                {
                     return true;
-                }
-            }
-
             return collider == Capsule;
         }
     }

@@ -17,40 +17,21 @@ namespace KinematicCharacterController
     public static class KinematicCharacterSystem
     {
         public static KCCSettings Settings;
-        public static List<KinematicCharacterMotor> CharacterMotors = new List<KinematicCharacterMotor>();
-        public static List<PhysicsMover> PhysicsMovers = new List<PhysicsMover>();
+        public static List<KinematicCharacterMotor> CharacterMotors = new();
+        public static List<PhysicsMover> PhysicsMovers = new();
 
         public static void EnsureCreation()
         {
             if (Settings == null)
-            {
                 Settings = ScriptableObject.CreateInstance<KCCSettings>();
-            }
-
             EngineLoop.FixedTick -= OnFixedTick;
             EngineLoop.FixedTick += OnFixedTick;
-        }
-
-        public static void RegisterCharacterMotor(KinematicCharacterMotor motor)
-        {
-            if (!CharacterMotors.Contains(motor))
-            {
-                CharacterMotors.Add(motor);
-            }
-        }
-
-        public static void UnregisterCharacterMotor(KinematicCharacterMotor motor)
-        {
-            CharacterMotors.Remove(motor);
         }
 
         public static void Simulate(float deltaTime, List<KinematicCharacterMotor> motors, List<PhysicsMover> movers)
         {
             for (int i = 0; i < motors.Count; i++)
-            {
                 motors[i].UpdatePhase1(deltaTime);
-            }
-
             for (int i = 0; i < motors.Count; i++)
             {
                 var motor = motors[i];
@@ -62,9 +43,7 @@ namespace KinematicCharacterController
         private static void OnFixedTick()
         {
             if (Settings.AutoSimulation)
-            {
                 Simulate(Time.fixedDeltaTime, CharacterMotors, PhysicsMovers);
-            }
         }
     }
 }

@@ -3,50 +3,35 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace ObservableCollections
+namespace ObservableCollections;
+
+public sealed class ObservableDictionary<TKey, TValue> : IReadOnlyDictionary<TKey, TValue>
 {
-    public sealed class ObservableDictionary<TKey, TValue> : IReadOnlyDictionary<TKey, TValue>
+    private readonly Dictionary<TKey, TValue> _dictionary = new Dictionary<TKey, TValue>();
+
+    internal event Action<TKey, TValue> Added;
+
+    public int Count => _dictionary.Count;
+
+    public IEnumerable<TKey> Keys => _dictionary.Keys;
+
+    public IEnumerable<TValue> Values => _dictionary.Values;
+
+    public TValue this[TKey key] => _dictionary[key];
+
+    public void Add(TKey key, TValue value)
     {
-        private readonly Dictionary<TKey, TValue> _dictionary = new Dictionary<TKey, TValue>();
-
-        internal event Action<TKey, TValue> Added;
-
-        public int Count => _dictionary.Count;
-
-        public IEnumerable<TKey> Keys => _dictionary.Keys;
-
-        public IEnumerable<TValue> Values => _dictionary.Values;
-
-        public TValue this[TKey key]
-        {
-            get => _dictionary[key];
-            set
-            {
-                bool added = !_dictionary.ContainsKey(key);
-                _dictionary[key] = value;
-                if (added)
-                {
-                    Added?.Invoke(key, value);
-                }
-            }
-        }
-
-        public void Add(TKey key, TValue value)
-        {
-            _dictionary.Add(key, value);
-            Added?.Invoke(key, value);
-        }
-
-        public bool Remove(TKey key) => _dictionary.Remove(key);
-
-        public bool ContainsKey(TKey key) => _dictionary.ContainsKey(key);
-
-        public bool TryGetValue(TKey key, out TValue value) => _dictionary.TryGetValue(key, out value);
-
-        public void Clear() => _dictionary.Clear();
-
-        public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator() => _dictionary.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        _dictionary.Add(key, value);
+        Added?.Invoke(key, value);
     }
+
+    public bool Remove(TKey key) => _dictionary.Remove(key);
+
+    public bool ContainsKey(TKey key) => _dictionary.ContainsKey(key);
+
+    public bool TryGetValue(TKey key, out TValue value) => _dictionary.TryGetValue(key, out value);
+
+    public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator() => _dictionary.GetEnumerator();
+
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }

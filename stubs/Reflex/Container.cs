@@ -8,18 +8,9 @@ using Reflex.Injectors;
 
 namespace Reflex.Enums
 {
-    public enum Lifetime
-    {
-        Singleton,
-        Transient,
-        Scoped
-    }
+    public enum Lifetime { Singleton }
 
-    public enum Resolution
-    {
-        Lazy,
-        Eager
-    }
+    public enum Resolution { Lazy, Eager }
 }
 
 namespace Reflex.Attributes
@@ -41,17 +32,14 @@ namespace Reflex.Core
     {
         public Type Concrete;
         public Type[] Contracts;
-        public Lifetime Lifetime;
         public Resolution Resolution;
-        public bool HasInstance;
         public object Instance;
         public Container Owner;
-        public Dictionary<Container, object> Scoped;
     }
 
     public sealed class ContainerBuilder
     {
-        private readonly List<Binding> _bindings = new List<Binding>();
+        private readonly List<Binding> _bindings = new();
         private Container _parent;
 
         public event Action<Container> OnContainerBuilt;
@@ -62,33 +50,21 @@ namespace Reflex.Core
             return this;
         }
 
-        public ContainerBuilder RegisterType(Type type, Lifetime lifetime, Resolution resolution) =>
-            RegisterType(type, new[] { type }, lifetime, resolution);
+        public ContainerBuilder RegisterType(Type type, Lifetime lifetime, Resolution resolution) => RegisterType(type, new[] { type }, lifetime, resolution);
 
         public ContainerBuilder RegisterType(Type type, Type[] contracts, Lifetime lifetime, Resolution resolution)
         {
             if (type.IsAbstract || type.IsInterface)
-            {
                 throw new ArgumentException($"Reflex: cannot register abstract type {type.FullName} as a type to construct");
-            }
-            Check(type, contracts);
-            _bindings.Add(new Binding { Concrete = type, Contracts = contracts, Lifetime = lifetime, Resolution = resolution });
-            return this;
+            return Add(new Binding { Concrete = type, Contracts = contracts, Resolution = resolution });
         }
 
         public ContainerBuilder RegisterValue(object value, params Type[] contracts)
         {
             if (value == null)
-            {
                 throw new ArgumentNullException(nameof(value), "Reflex: cannot register a null value");
-            }
-            contracts = contracts.Length == 0 ? new[] { value.GetType() } : contracts;
-            Check(value.GetType(), contracts);
-            _bindings.Add(new Binding
-            {
-                Concrete = value.GetType(), Contracts = contracts, Lifetime = Lifetime.Singleton, HasInstance = true, Instance = value
-            });
-            return this;
+            var type = value.GetType();
+            return Add(new Binding { Concrete = type, Contracts = contracts.Length == 0 ? new[] { type } : contracts, Instance = value });
         }
 
         public Container Build() => Build(false);
@@ -97,50 +73,43 @@ namespace Reflex.Core
         {
             var container = new Container(_parent, _bindings);
             if (asRoot)
-            {
                 Container.RootContainer = container;
-            }
-            foreach (var binding in _bindings.Where(b => b.Resolution == Resolution.Eager && !b.HasInstance))
-            {
+            foreach (var binding in _bindings.Where(b => b.Resolution == Resolution.Eager && b.Instance == null))
                 container.Get(binding);
-            }
             OnContainerBuilt?.Invoke(container);
             return container;
         }
 
-        private static void Check(Type type, Type[] contracts)
+        private ContainerBuilder Add(Binding binding)
         {
-            foreach (var contract in contracts.Where(c => !c.IsAssignableFrom(type)))
-            {
-                throw new ArgumentException($"Reflex: {type.FullName} does not implement contract {contract.FullName}");
-            }
+            foreach (var contract in binding.Contracts.Where(c => !c.IsAssignableFrom(binding.Concrete)))
+                throw new ArgumentException($"Reflex: {binding.Concrete.FullName} does not implement contract {contract.FullName}");
+            _bindings.Add(binding);
+            return this;
         }
     }
 
     public sealed class Container : IDisposable
     {
-        private static readonly HashSet<Type> _constructing = new HashSet<Type>();
+        private static readonly HashSet<Type> _constructing = new();
+        private readonly Container _parent;
         private readonly List<Binding> _bindings;
-        private readonly List<Container> _children = new List<Container>();
-        private readonly List<IDisposable> _disposables = new List<IDisposable>();
+        private readonly List<Container> _children = new();
+        private readonly List<IDisposable> _disposables = new();
         private bool _disposed;
 
         public static Container RootContainer { get; internal set; }
 
-        internal Container Parent { get; }
-
         internal Container(Container parent, List<Binding> bindings)
         {
-            Parent = parent;
+            _parent = parent;
             parent?._children.Add(this);
             _bindings = bindings;
             foreach (var binding in bindings)
             {
                 binding.Owner = this;
-                if (binding.HasInstance && binding.Instance is IDisposable disposable && !_disposables.Contains(disposable))
-                {
+                if (binding.Instance is IDisposable disposable && !_disposables.Contains(disposable))
                     _disposables.Add(disposable);
-                }
             }
         }
 
@@ -149,71 +118,27 @@ namespace Reflex.Core
         public object Resolve(Type contract)
         {
             if (_disposed)
-            {
                 throw new ObjectDisposedException(nameof(Container), $"Reflex: resolving {contract.FullName} from a disposed container");
-            }
             if (contract == typeof(Container))
-            {
                 return this;
-            }
-            var binding = Find(contract);
-            if (binding != null)
-            {
+            if (Find(contract) is Binding binding)
                 return Get(binding);
-            }
-            if (ElementOf(contract) is Type element)
-            {
-                var all = All(element).ToList();
-                var array = Array.CreateInstance(element, all.Count);
-                for (int i = 0; i < all.Count; i++)
-                {
-                    array.SetValue(Get(all[i]), i);
-                }
-                return array;
-            }
-            throw new InvalidOperationException($"Reflex: nothing is registered for contract {contract.FullName} in this container or its parents");
-        }
-
-        internal object Construct(Type concrete)
-        {
-            if (!_constructing.Add(concrete))
-            {
-                throw new InvalidOperationException($"Reflex: circular dependency while constructing {concrete.FullName}");
-            }
-            try
-            {
-                var ctors = concrete.GetConstructors().OrderByDescending(c => c.GetParameters().Length).ToList();
-                var ctor = ctors.FirstOrDefault(c => c.GetParameters().All(p => CanResolve(p.ParameterType)));
-                if (ctor == null)
-                {
-                    var missing = ctors.Count == 0
-                        ? "no public constructor"
-                        : string.Join(", ", ctors[0].GetParameters().Where(p => !CanResolve(p.ParameterType)).Select(p => p.ParameterType.FullName));
-                    throw new InvalidOperationException($"Reflex: cannot construct {concrete.FullName}: unresolved {missing}");
-                }
-                var args = ctor.GetParameters().Select(p => Resolve(p.ParameterType)).ToArray();
-                var instance = ctor.Invoke(BindingFlags.DoNotWrapExceptions, null, args, null);
-                AttributeInjector.Inject(instance, this);
-                return instance;
-            }
-            finally
-            {
-                _constructing.Remove(concrete);
-            }
+            if (ElementOf(contract) is not Type element)
+                throw new InvalidOperationException($"Reflex: nothing is registered for contract {contract.FullName} in this container or its parents");
+            var all = All(element).Select(Get).ToArray();
+            var array = Array.CreateInstance(element, all.Length);
+            Array.Copy(all, array, all.Length);
+            return array;
         }
 
         public void Dispose()
         {
             if (_disposed)
-            {
                 return;
-            }
             _disposed = true;
             foreach (var child in _children.ToArray().Reverse())
-            {
                 child.Dispose();
-            }
-            Parent?._children.Remove(this);
+            _parent?._children.Remove(this);
             for (int i = _disposables.Count - 1; i >= 0; i--)
             {
                 try
@@ -227,54 +152,49 @@ namespace Reflex.Core
             }
             _disposables.Clear();
             if (RootContainer == this)
-            {
                 RootContainer = null;
-            }
         }
 
         internal object Get(Binding binding)
         {
-            if (binding.HasInstance)
-            {
+            if (binding.Instance != null)
                 return binding.Instance;
-            }
-            switch (binding.Lifetime)
-            {
-                case Lifetime.Singleton:
-                    var instance = binding.Owner.Track(binding.Owner.Construct(binding.Concrete));
-                    if (!binding.HasInstance)
-                    {
-                        binding.Instance = instance;
-                        binding.HasInstance = true;
-                    }
-                    return binding.Instance;
-                case Lifetime.Scoped:
-                    binding.Scoped ??= new Dictionary<Container, object>();
-                    if (!binding.Scoped.TryGetValue(this, out var scoped))
-                    {
-                        scoped = Track(Construct(binding.Concrete));
-                        binding.Scoped[this] = scoped;
-                    }
-                    return scoped;
-                default:
-                    return Track(Construct(binding.Concrete));
-            }
-        }
-
-        private object Track(object instance)
-        {
+            var owner = binding.Owner;
+            var instance = owner.Construct(binding.Concrete);
             if (instance is IDisposable disposable)
-            {
-                _disposables.Add(disposable);
-            }
-            return instance;
+                owner._disposables.Add(disposable);
+            return binding.Instance ??= instance;
         }
 
-        private Binding Find(Type contract) =>
-            _bindings.LastOrDefault(b => b.Contracts.Contains(contract)) ?? Parent?.Find(contract);
+        private object Construct(Type concrete)
+        {
+            if (!_constructing.Add(concrete))
+                throw new InvalidOperationException($"Reflex: circular dependency while constructing {concrete.FullName}");
+            try
+            {
+                var ctors = concrete.GetConstructors().OrderByDescending(c => c.GetParameters().Length).ToList();
+                var ctor = ctors.FirstOrDefault(c => c.GetParameters().All(p => CanResolve(p.ParameterType)));
+                if (ctor == null)
+                {
+                    var missing = ctors.Count == 0
+                        ? "no public constructor"
+                        : string.Join(", ", ctors[0].GetParameters().Where(p => !CanResolve(p.ParameterType)).Select(p => p.ParameterType.FullName));
+                    throw new InvalidOperationException($"Reflex: cannot construct {concrete.FullName}: unresolved {missing}");
+                }
+                var instance = ctor.Invoke(BindingFlags.DoNotWrapExceptions, null, ctor.GetParameters().Select(p => Resolve(p.ParameterType)).ToArray(), null);
+                AttributeInjector.Inject(instance, this);
+                return instance;
+            }
+            finally
+            {
+                _constructing.Remove(concrete);
+            }
+        }
+
+        private Binding Find(Type contract) => _bindings.LastOrDefault(b => b.Contracts.Contains(contract)) ?? _parent?.Find(contract);
 
         private IEnumerable<Binding> All(Type contract) =>
-            (Parent?.All(contract) ?? Enumerable.Empty<Binding>()).Concat(_bindings.Where(b => b.Contracts.Contains(contract)));
+            (_parent?.All(contract) ?? Enumerable.Empty<Binding>()).Concat(_bindings.Where(b => b.Contracts.Contains(contract)));
 
         private bool CanResolve(Type type) => type == typeof(Container) || Find(type) != null || ElementOf(type) != null;
 

@@ -15,23 +15,16 @@ namespace Reflex.Core
     {
     }
 
-    public class SceneScope : MonoBehaviour
-    {
-    }
-
     public static class ReflexSceneManager
     {
-        private static readonly Dictionary<string, Queue<Action<Scene, ContainerBuilder>>> _preInstalls =
-            new Dictionary<string, Queue<Action<Scene, ContainerBuilder>>>();
-        private static readonly Dictionary<int, Container> _sceneContainers = new Dictionary<int, Container>();
+        private static readonly Dictionary<string, Queue<Action<Scene, ContainerBuilder>>> _preInstalls = new();
+        private static readonly Dictionary<int, Container> _sceneContainers = new();
         private static bool _hooked;
 
         public static void PreInstallScene(string sceneAddress, Action<Scene, ContainerBuilder> builder)
         {
             if (!_preInstalls.TryGetValue(sceneAddress, out var queue))
-            {
-                _preInstalls[sceneAddress] = queue = new Queue<Action<Scene, ContainerBuilder>>();
-            }
+                _preInstalls[sceneAddress] = queue = new();
             queue.Enqueue(builder);
         }
 
@@ -39,57 +32,42 @@ namespace Reflex.Core
         private static void Hook()
         {
             if (_hooked)
-            {
                 return;
-            }
             _hooked = true;
             SceneManager.sceneLoaded += OnSceneLoaded;
-            SceneManager.sceneUnloaded += OnSceneUnloaded;
+            SceneManager.sceneUnloaded += scene =>
+            {
+                if (_sceneContainers.Remove(scene.handle, out var container))
+                    container.Dispose();
+            };
         }
 
         private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
             try
             {
-                var roots = scene.GetRootGameObjects();
-                var behaviours = roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)).ToList();
+                var behaviours = scene.GetRootGameObjects().SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>(true)).ToList();
                 var scopes = behaviours.OfType<ProjectScope>().Select(s => s.gameObject).ToList();
                 if (Container.RootContainer == null && scopes.Count > 0)
                 {
                     var projectBuilder = new ContainerBuilder();
                     foreach (var installer in scopes[0].GetComponents<MonoBehaviour>().OfType<IInstaller>())
-                    {
                         installer.InstallBindings(projectBuilder);
-                    }
                     projectBuilder.Build(true);
                 }
                 var builder = new ContainerBuilder().SetParent(Container.RootContainer);
                 if (_preInstalls.TryGetValue(scene.path, out var queue) && queue.Count > 0)
-                {
                     queue.Dequeue()(scene, builder);
-                }
                 foreach (var installer in behaviours.Where(b => !scopes.Contains(b.gameObject)).OfType<IInstaller>())
-                {
                     installer.InstallBindings(builder);
-                }
                 var container = builder.Build();
                 _sceneContainers[scene.handle] = container;
                 foreach (var behaviour in behaviours)
-                {
                     AttributeInjector.Inject(behaviour, container);
-                }
             }
             catch (Exception e)
             {
                 Debug.LogException(e);
-            }
-        }
-
-        private static void OnSceneUnloaded(Scene scene)
-        {
-            if (_sceneContainers.Remove(scene.handle, out var container))
-            {
-                container.Dispose();
             }
         }
     }
@@ -102,63 +80,39 @@ namespace Reflex.Injectors
         public static void InjectRecursive(GameObject gameObject, Container container)
         {
             foreach (var behaviour in gameObject.GetComponentsInChildren<MonoBehaviour>(true))
-            {
                 AttributeInjector.Inject(behaviour, container);
-            }
         }
 
-        public static void InjectRecursiveMany(List<GameObject> gameObjects, Container container)
-        {
-            foreach (var gameObject in gameObjects)
-            {
-                InjectRecursive(gameObject, container);
-            }
-        }
+        public static void InjectRecursiveMany(List<GameObject> gameObjects, Container container) => gameObjects.ForEach(g => InjectRecursive(g, container));
     }
 
     public static class AttributeInjector
     {
         private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        private static readonly Dictionary<Type, MemberInfo[]> _members = new Dictionary<Type, MemberInfo[]>();
+        private static readonly Dictionary<Type, MemberInfo[]> _members = new();
 
         public static void Inject(object obj, Container container)
         {
             foreach (var member in MembersOf(obj.GetType()))
             {
-                switch (member)
-                {
-                    case FieldInfo field:
-                        field.SetValue(obj, container.Resolve(field.FieldType));
-                        break;
-                    case PropertyInfo property:
-                        property.SetValue(obj, container.Resolve(property.PropertyType));
-                        break;
-                    case MethodInfo method:
-                        var args = method.GetParameters().Select(p => container.Resolve(p.ParameterType)).ToArray();
-                        method.Invoke(obj, BindingFlags.DoNotWrapExceptions, null, args, null);
-                        break;
-                }
+                if (member is FieldInfo field)
+                    field.SetValue(obj, container.Resolve(field.FieldType));
+                else if (member is PropertyInfo property)
+                    property.SetValue(obj, container.Resolve(property.PropertyType));
+                else if (member is MethodInfo method)
+                    method.Invoke(obj, BindingFlags.DoNotWrapExceptions, null, method.GetParameters().Select(p => container.Resolve(p.ParameterType)).ToArray(), null);
             }
         }
 
         private static MemberInfo[] MembersOf(Type type)
         {
-            if (!_members.TryGetValue(type, out var members))
-            {
-                var chain = new List<Type>();
-                for (var t = type; t != null && t != typeof(object); t = t.BaseType)
-                {
-                    chain.Insert(0, t);
-                }
-                IEnumerable<MemberInfo> Marked(Func<Type, IEnumerable<MemberInfo>> get) =>
-                    chain.SelectMany(get).Where(m => m.IsDefined(typeof(InjectAttribute), false));
-                members = Marked(t => t.GetFields(Flags))
-                    .Concat(Marked(t => t.GetProperties(Flags)))
-                    .Concat(Marked(t => t.GetMethods(Flags)))
-                    .ToArray();
-                _members[type] = members;
-            }
-            return members;
+            if (_members.TryGetValue(type, out var members))
+                return members;
+            var chain = new List<Type>();
+            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+                chain.Insert(0, t);
+            IEnumerable<MemberInfo> Marked(Func<Type, IEnumerable<MemberInfo>> get) => chain.SelectMany(get).Where(m => m.IsDefined(typeof(InjectAttribute), false));
+            return _members[type] = Marked(t => t.GetFields(Flags)).Concat(Marked(t => t.GetProperties(Flags))).Concat(Marked(t => t.GetMethods(Flags))).ToArray();
         }
     }
 }

@@ -2,25 +2,19 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TMPro
+namespace TMPro;
+
+public abstract class TMP_Text : MaskableGraphic
 {
-    public abstract class TMP_Text : MaskableGraphic
+    [SerializeField] private string _text = "";
+
+    public virtual string text
     {
-        [SerializeField] private string _text = "";
-
-        public virtual string text
-        {
-            get => _text;
-            set => _text = value ?? "";
-        }
-
-        public void SetText(string sourceText)
-        {
-            text = sourceText;
-        }
+        get => _text;
+        set => _text = value ?? "";
     }
 
-    public class TextMeshProUGUI : TMP_Text
-    {
-    }
+    public void SetText(string sourceText) => text = sourceText;
 }
+
+public class TextMeshProUGUI : TMP_Text { }

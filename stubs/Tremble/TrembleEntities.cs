@@ -4,13 +4,7 @@ using UnityEngine;
 
 namespace TinyGoose.Tremble
 {
-    public enum BrushType
-    {
-        Solid,
-        Trigger,
-        Liquid,
-        Invisible
-    }
+    public enum BrushType { Solid, Trigger, Invisible }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public class PointEntityAttribute : Attribute
@@ -18,11 +12,9 @@ namespace TinyGoose.Tremble
         public PointEntityAttribute(string name = null, string category = null)
         {
             Name = name;
-            Category = category;
         }
 
         public string Name { get; }
-        public string Category { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
@@ -31,13 +23,9 @@ namespace TinyGoose.Tremble
         public BrushEntityAttribute(string name = null, string category = null, BrushType type = BrushType.Solid)
         {
             Name = name;
-            Category = category;
-            Type = type;
         }
 
         public string Name { get; }
-        public string Category { get; }
-        public BrushType Type { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
@@ -46,11 +34,9 @@ namespace TinyGoose.Tremble
         public PrefabEntityAttribute(string name = null, string category = null)
         {
             Name = name;
-            Category = category;
         }
 
         public string Name { get; }
-        public string Category { get; }
     }
 
     public interface IOnImportFromMapEntity
@@ -64,27 +50,11 @@ namespace TinyGoose.Tremble
 
     public abstract class MapProcessorBase
     {
-        public virtual void OnProcessingStarted(GameObject root, MapBsp mapBsp)
-        {
-        }
-
         public virtual void ProcessWorldSpawnProperties(MapBsp mapBsp, BspEntity entity, GameObject rootGameObject)
         {
         }
 
         public virtual void ProcessBrushEntity(MapBsp mapBsp, BspEntity entity, GameObject brush)
-        {
-        }
-
-        public virtual void ProcessPointEntity(MapBsp mapBsp, BspEntity entity, GameObject point)
-        {
-        }
-
-        public virtual void ProcessPrefabEntity(MapBsp mapBsp, BspEntity entity, GameObject prefab)
-        {
-        }
-
-        public virtual void OnProcessingCompleted(GameObject root, MapBsp mapBsp)
         {
         }
     }

@@ -4,14 +4,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine.AI
 {
-    public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
+    public enum NavMeshPathStatus { PathComplete, PathInvalid }
 
     public struct NavMeshHit
     {
         public Vector3 position { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public int mask { get; set; }
         public bool hit { get; set; }
     }
 
@@ -20,18 +18,9 @@ namespace UnityEngine.AI
         private Vector3[] _corners = new Vector3[0];
 
         public Vector3[] corners => (Vector3[])_corners.Clone();
-        public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
+        public NavMeshPathStatus status { get; private set; } = NavMeshPathStatus.PathInvalid;
 
-        internal void Set(Vector3[] points, NavMeshPathStatus pathStatus)
-        {
-            _corners = points;
-            status = pathStatus;
-        }
-
-        public void ClearCorners()
-        {
-            Set(new Vector3[0], NavMeshPathStatus.PathInvalid);
-        }
+        internal void Set(Vector3[] points, NavMeshPathStatus pathStatus) => (_corners, status) = (points, pathStatus);
     }
 
     public static class NavMesh
@@ -43,19 +32,12 @@ namespace UnityEngine.AI
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
             hit = new NavMeshHit { position = sourcePosition, distance = float.PositiveInfinity };
-            if (areaMask == 0)
-            {
-                return false;
-            }
-            foreach (var c in Floors())
+            foreach (var c in Floors(areaMask))
             {
                 c.GetWorldBox(out var min, out var max);
                 var p = new Vector3(Math.Clamp(sourcePosition.x, min.x, max.x), max.y, Math.Clamp(sourcePosition.z, min.z, max.z));
                 float d = (p - sourcePosition).magnitude;
-                if (d <= maxDistance && d < hit.distance)
-                {
-                    hit = new NavMeshHit { position = p, normal = Vector3.up, distance = d, mask = 1, hit = true };
-                }
+                if (d <= maxDistance && d < hit.distance) hit = new NavMeshHit { position = p, distance = d, hit = true };
             }
             return hit.hit;
         }
@@ -71,59 +53,39 @@ namespace UnityEngine.AI
                 var p = sourcePosition + delta * (i / (float)steps);
                 if (!OnFloor(p, areaMask))
                 {
-                    var edge = new Vector3(-delta.x, 0f, -delta.z);
-                    hit = new NavMeshHit
-                    {
-                        position = last,
-                        normal = edge.magnitude > 1e-6f ? edge.normalized : Vector3.zero,
-                        distance = (last - sourcePosition).magnitude,
-                        hit = true
-                    };
+                    hit = new NavMeshHit { position = last, distance = (last - sourcePosition).magnitude, hit = true };
                     return true;
                 }
                 last = p;
             }
-            hit = new NavMeshHit { position = targetPosition, normal = Vector3.up, distance = length, mask = 1 };
+            hit = new NavMeshHit { position = targetPosition, distance = length };
             return false;
         }
 
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
         {
-            if (OnFloor(sourcePosition, areaMask) && OnFloor(targetPosition, areaMask))
-            {
-                path.Set(new[] { sourcePosition, targetPosition }, NavMeshPathStatus.PathComplete);
-                return true;
-            }
-            path.ClearCorners();
-            return false;
+            bool found = OnFloor(sourcePosition, areaMask) && OnFloor(targetPosition, areaMask);
+            path.Set(found ? new[] { sourcePosition, targetPosition } : new Vector3[0], found ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid);
+            return found;
         }
 
         private static bool OnFloor(Vector3 p, int areaMask)
         {
-            if (areaMask == 0)
-            {
-                return false;
-            }
-            foreach (var c in Floors())
+            foreach (var c in Floors(areaMask))
             {
                 c.GetWorldBox(out var min, out var max);
-                if (p.x >= min.x && p.x <= max.x && p.z >= min.z && p.z <= max.z && MathF.Abs(p.y - max.y) <= StepHeight)
-                {
-                    return true;
-                }
+                if (p.x >= min.x && p.x <= max.x && p.z >= min.z && p.z <= max.z && MathF.Abs(p.y - max.y) <= StepHeight) return true;
             }
             return false;
         }
 
-        private static IEnumerable<Collider> Floors()
+        private static IEnumerable<Collider> Floors(int areaMask)
         {
+            if (areaMask == 0) yield break;
             int mask = 1 << LayerMask.NameToLayer("Environment");
             foreach (var c in Object.FindObjectsByType<Collider>())
             {
-                if (Physics.Accepts(c, mask, QueryTriggerInteraction.Ignore))
-                {
-                    yield return c;
-                }
+                if (Physics.Accepts(c, mask, QueryTriggerInteraction.Ignore)) yield return c;
             }
         }
     }

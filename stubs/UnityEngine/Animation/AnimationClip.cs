@@ -4,6 +4,5 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length = 1f;
-        public float frameRate = 60f;
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
 
     public class AnimatorControllerParameter
     {
-        public string name { get; internal set; }
         public int nameHash { get; internal set; }
         public AnimatorControllerParameterType type { get; internal set; }
         internal float value;
@@ -19,8 +18,6 @@ namespace UnityEngine
         public int shortNameHash { get; internal set; }
         public int fullPathHash { get; internal set; }
         public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
-        public bool IsName(string name) => Animator.StringToHash(name) == shortNameHash || Animator.StringToHash(name) == fullPathHash;
     }
 
     public class Animator : Behaviour
@@ -50,10 +47,7 @@ namespace UnityEngine
             foreach (byte b in System.Text.Encoding.UTF8.GetBytes(name ?? string.Empty))
             {
                 crc ^= b;
-                for (int k = 0; k < 8; k++)
-                {
-                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
-                }
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
             }
             int hash = (int)~crc;
             _names.TryAdd(hash, name ?? string.Empty);
@@ -71,10 +65,7 @@ namespace UnityEngine
         {
             foreach (var animator in Object.FindObjectsByType<Animator>())
             {
-                if (animator.enabled && animator.gameObject.activeInHierarchy)
-                {
-                    animator.Update(Time.deltaTime);
-                }
+                if (animator.enabled && animator.gameObject.activeInHierarchy) animator.Update(Time.deltaTime);
             }
         }
 
@@ -85,21 +76,13 @@ namespace UnityEngine
             _transitionLeft = MathF.Max(0f, _transitionLeft - deltaTime * speed);
         }
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
-        {
-            Play(StringToHash(stateName), layer, normalizedTime);
-        }
-
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             EnsureStarted();
             int state = ShortHash(stateNameHash);
             if (float.IsNegativeInfinity(normalizedTime))
             {
-                if (state == _state)
-                {
-                    return;
-                }
+                if (state == _state) return;
                 normalizedTime = 0f;
             }
             _state = state;
@@ -116,8 +99,6 @@ namespace UnityEngine
             _transitionLeft = MathF.Max(0f, fixedTransitionDuration);
         }
 
-        public bool IsInTransition(int layerIndex) => _transitionLeft > 0f;
-
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             EnsureStarted();
@@ -126,8 +107,7 @@ namespace UnityEngine
             {
                 shortNameHash = _state,
                 fullPathHash = _names.TryGetValue(_state, out var name) ? StringToHash(LayerPrefix + name) : _state,
-                normalizedTime = _time / length,
-                length = length
+                normalizedTime = _time / length
             };
         }
 
@@ -135,86 +115,54 @@ namespace UnityEngine
         {
             _started = false;
             EnsureStarted();
-            foreach (var p in _parameters)
-            {
-                p.value = 0f;
-            }
+            foreach (var p in _parameters) p.value = 0f;
         }
 
         public float GetLayerWeight(int layerIndex) => layerIndex >= 0 && layerIndex < _layerWeights.Length ? _layerWeights[layerIndex] : 0f;
 
         public void SetLayerWeight(int layerIndex, float weight)
         {
-            if (layerIndex >= 0 && layerIndex < _layerWeights.Length)
-            {
-                _layerWeights[layerIndex] = weight;
-            }
+            if (layerIndex >= 0 && layerIndex < _layerWeights.Length) _layerWeights[layerIndex] = weight;
         }
 
         public AnimatorControllerParameter GetParameter(int index) => _parameters[index];
         public bool IsParameterControlledByCurve(int id) => false;
-        public bool IsParameterControlledByCurve(string name) => false;
 
-        public float GetFloat(int id) => Find(id)?.value ?? 0f;
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
+        public float GetFloat(int id) => _parameters.Find(p => p.nameHash == id)?.value ?? 0f;
         public int GetInteger(int id) => (int)GetFloat(id);
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
         public bool GetBool(int id) => GetFloat(id) != 0f;
-        public bool GetBool(string name) => GetBool(StringToHash(name));
         public void SetFloat(int id, float value) => Set(id, AnimatorControllerParameterType.Float, value);
-        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetInteger(int id, int value) => Set(id, AnimatorControllerParameterType.Int, value);
-        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
         public void SetBool(int id, bool value) => Set(id, AnimatorControllerParameterType.Bool, value ? 1f : 0f);
-        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetTrigger(int id) => Set(id, AnimatorControllerParameterType.Trigger, 1f);
-        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void ResetTrigger(int id) => Set(id, AnimatorControllerParameterType.Trigger, 0f);
-        public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
-
-        private AnimatorControllerParameter Find(int id) => _parameters.Find(p => p.nameHash == id);
 
         private void Set(int id, AnimatorControllerParameterType type, float value)
         {
-            var p = Find(id);
-            if (p == null)
-            {
-                p = new AnimatorControllerParameter { nameHash = id, type = type, name = _names.TryGetValue(id, out var n) ? n : string.Empty };
-                _parameters.Add(p);
-            }
+            var p = _parameters.Find(x => x.nameHash == id);
+            if (p == null) _parameters.Add(p = new AnimatorControllerParameter { nameHash = id, type = type });
             p.value = p.type == AnimatorControllerParameterType.Int ? MathF.Truncate(value) : value;
         }
 
         private void EnsureStarted()
         {
-            if (_started)
-            {
-                return;
-            }
+            if (_started) return;
             _started = true;
             _state = string.IsNullOrEmpty(defaultState) ? 0 : StringToHash(defaultState);
             _time = 0f;
             _transitionLeft = 0f;
         }
 
-        private static int ShortHash(int hash)
-        {
-            return _names.TryGetValue(hash, out var name) && name.StartsWith(LayerPrefix, StringComparison.Ordinal)
+        private static int ShortHash(int hash) =>
+            _names.TryGetValue(hash, out var name) && name.StartsWith(LayerPrefix, StringComparison.Ordinal)
                 ? StringToHash(name.Substring(LayerPrefix.Length))
                 : hash;
-        }
 
         private float StateLength(int state)
         {
-            if (clips != null)
+            foreach (var clip in clips ?? Array.Empty<AnimationClip>())
             {
-                foreach (var clip in clips)
-                {
-                    if (clip != null && StringToHash(clip.name) == state)
-                    {
-                        return clip.length > 0f ? clip.length : 1f;
-                    }
-                }
+                if (clip != null && StringToHash(clip.name) == state) return clip.length > 0f ? clip.length : 1f;
             }
             return 1f;
         }

@@ -1,6 +1,8 @@
 // Stand-in for Unity's UnityEngine (not Unity): the asset files under Assets/ (JSON assets, prefabs, scenes; other files as TextAsset).
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -15,116 +17,81 @@ public static class AssetStore
 
     private static readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
     private static Dictionary<string, string> _files;
-    private static string _indexedRoot;
+    private static List<Type> _types;
 
-    public static bool Exists(string address) => FileOf(address) != null;
+    public static bool Exists(string address) => Files().ContainsKey(address);
 
     public static IReadOnlyList<string> AddressesWithLabel(string label)
     {
-        var prefix = label.Trim('/') + "/";
-        return Files().Keys.Where(a => a.StartsWith(prefix, StringComparison.Ordinal)).OrderBy(a => a, StringComparer.Ordinal).ToList();
+        return Files().Keys.Where(a => a.StartsWith(label + "/", StringComparison.Ordinal)).OrderBy(a => a, StringComparer.Ordinal).ToList();
     }
 
-    public static Type FindType(string name) => TypeIndex.Find(name);
+    public static Type FindType(string name) => Types().FirstOrDefault(t => t.FullName == name);
 
     public static Object Load(string address)
     {
-        Files();
-        if (_cache.TryGetValue(address, out var cached) && !cached._destroyed) return cached;
-        var file = FileOf(address) ?? throw new FileNotFoundException($"No asset at address '{address}' under '{Root}'.");
+        if (_cache.TryGetValue(address, out var cached)) return cached;
+        var file = Files().TryGetValue(address, out var f) ? f : throw new FileNotFoundException($"No asset at address '{address}' under '{Root}'.");
         var assetName = address.Substring(address.LastIndexOf('/') + 1);
-        if (!file.EndsWith(".json", StringComparison.OrdinalIgnoreCase))
-            return _cache[address] = new TextAsset(File.ReadAllBytes(file)) { name = assetName };
-        using var doc = Parse(file);
+        if (!file.EndsWith(".json")) return _cache[address] = new TextAsset(File.ReadAllBytes(file)) { name = assetName };
+        using var doc = JsonDocument.Parse(File.ReadAllBytes(file));
         var json = doc.RootElement;
-        var typeName = TypeName(json, address);
         var builder = new TreeBuilder(address);
-        try
+        var typeName = json.TryGetProperty("type", out var t) ? t.GetString() : "GameObject";
+        if (typeName == "GameObject")
         {
-            if (typeName == "Scene")
-                throw new InvalidOperationException($"'{address}' is a scene: load it with SceneManager.LoadSceneAsync.");
-            if (typeName == "GameObject")
-            {
-                var go = builder.BuildNode(json, null, "", assetName);
-                _cache[address] = go;
-                builder.Finish();
-                return go;
-            }
-            var type = FindType(typeName);
-            if (type == null || !typeof(Object).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type))
-                throw new InvalidDataException($"Asset '{address}': type '{typeName}' is not a known asset type (UnityEngine.Object, not a Component).");
-            var asset = (Object)Activator.CreateInstance(type, true);
-            asset.name = assetName;
-            _cache[address] = asset;
-            if (json.TryGetProperty("fields", out var fields)) builder.SetFields(asset, fields, address);
-            if (asset is ScriptableObject)
-            {
-                Lifecycle.Send(asset, Message.Awake);
-                Lifecycle.Send(asset, Message.OnEnable);
-            }
-            return asset;
+            var go = builder.BuildNode(json, null, "");
+            _cache[address] = go;
+            builder.Finish();
+            return go;
         }
-        catch
-        {
-            _cache.Remove(address);
-            throw;
-        }
+        var asset = (Object)Activator.CreateInstance(FindType(typeName), true);
+        asset.name = assetName;
+        _cache[address] = asset;
+        if (json.TryGetProperty("fields", out var fields)) builder.SetFields(asset, fields);
+        (asset as ScriptableObject)?.Awaken();
+        return asset;
     }
 
     internal static void BuildScene(string address, SceneData scene)
     {
-        var file = FileOf(address) ?? throw new FileNotFoundException($"No scene at address '{address}' under '{Root}'.");
-        using var doc = Parse(file);
-        var json = doc.RootElement;
-        if (TypeName(json, address) != "Scene")
-            throw new InvalidDataException($"Asset '{address}' is not a scene (\"type\": \"Scene\").");
+        using var doc = JsonDocument.Parse(File.ReadAllBytes(Files()[address]));
         var builder = new TreeBuilder(address);
-        var roots = json.TryGetProperty("objects", out var objects)
-            ? objects.EnumerateArray().Select(o => builder.BuildNode(o, null, "", "GameObject")).ToList()
-            : new List<GameObject>();
+        var roots = doc.RootElement.GetProperty("objects").EnumerateArray().Select(o => builder.BuildNode(o, null, "")).ToList();
         builder.Finish();
         roots.ForEach(r => r.MoveToScene(scene));
         roots.ForEach(Lifecycle.ActivateTree);
     }
 
-    private static JsonDocument Parse(string file)
-    {
-        var options = new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip };
-        return JsonDocument.Parse(File.ReadAllBytes(file), options);
-    }
-
-    private static string TypeName(JsonElement json, string where)
-    {
-        if (json.ValueKind != JsonValueKind.Object) throw new InvalidDataException($"'{where}': a JSON asset must be an object.");
-        return json.TryGetProperty("type", out var t) ? t.GetString() : "GameObject";
-    }
-
     private static Dictionary<string, string> Files()
     {
-        if (_files != null && _indexedRoot == Root) return _files;
-        if (_indexedRoot != Root) _cache.Clear();
-        _indexedRoot = Root;
-        _files = new Dictionary<string, string>(StringComparer.Ordinal);
-        if (Directory.Exists(Root))
+        return _files ??= Directory.EnumerateFiles(Root, "*", SearchOption.AllDirectories).ToDictionary(file =>
         {
-            foreach (var file in Directory.EnumerateFiles(Root, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
-            {
-                var ext = Path.GetExtension(file).ToLowerInvariant();
-                if (ext == ".cs" || ext == ".meta") continue;
-                var relative = Path.GetRelativePath(Root, file).Replace('\\', '/');
-                var address = ext.Length == 0 ? relative : relative.Substring(0, relative.Length - ext.Length);
-                if (!_files.ContainsKey(address) || ext == ".json") _files[address] = file;
-            }
-        }
-        return _files;
+            var relative = Path.GetRelativePath(Root, file).Replace('\\', '/');
+            return relative.Substring(0, relative.Length - Path.GetExtension(file).Length);
+        }, StringComparer.Ordinal);
     }
 
-    private static string FileOf(string address)
+    // Every type of the stubs and of the assemblies that reference them (all *.dll beside the program are loaded first).
+    internal static List<Type> Types()
     {
-        if (address == null) return null;
-        if (Files().TryGetValue(address, out var file) && File.Exists(file)) return file;
-        _files = null;
-        return Files().TryGetValue(address, out file) ? file : null;
+        if (_types != null) return _types;
+        var loaded = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name).ToHashSet();
+        foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+        {
+            try
+            {
+                var name = AssemblyName.GetAssemblyName(file);
+                if (!loaded.Contains(name.Name)) Assembly.Load(name);
+            }
+            catch (Exception)
+            {
+            }
+        }
+        var stubs = typeof(Object).Assembly;
+        return _types = AppDomain.CurrentDomain.GetAssemblies()
+            .Where(a => !a.IsDynamic && (a == stubs || a.GetReferencedAssemblies().Any(r => r.Name == stubs.GetName().Name)))
+            .SelectMany(a => a.GetTypes()).ToList();
     }
 }
 
@@ -132,232 +99,112 @@ internal sealed class TreeBuilder
 {
     private readonly string _address;
     private readonly Dictionary<string, GameObject> _paths = new Dictionary<string, GameObject>();
-    private readonly List<(object target, JsonElement fields, string where)> _pending = new List<(object, JsonElement, string)>();
+    private readonly List<(object target, JsonElement fields)> _pending = new List<(object, JsonElement)>();
 
-    internal TreeBuilder(string address)
-    {
-        _address = address;
-    }
+    internal TreeBuilder(string address) => _address = address;
 
-    internal GameObject BuildNode(JsonElement node, Transform parent, string parentPath, string defaultName)
+    internal GameObject BuildNode(JsonElement node, Transform parent, string parentPath)
     {
-        var type = node.TryGetProperty("type", out var t) ? t.GetString() : "GameObject";
-        if (type != "GameObject")
-            throw new InvalidDataException($"'{_address}': object node of type '{type}', expected \"GameObject\".");
-        var name = node.TryGetProperty("name", out var n) ? n.GetString() : defaultName;
-        var rect = node.TryGetProperty("rect", out var r) && r.GetBoolean();
-        var go = new GameObject(name, rect, null);
+        var name = node.GetProperty("name").GetString();
+        var go = new GameObject(name, node.TryGetProperty("rect", out var rect) && rect.GetBoolean());
         var path = parentPath + "/" + name;
         _paths.TryAdd(path, go);
-        if (parent != null) go.transform.Link(parent);
-        if (node.TryGetProperty("layer", out var layer))
-            go.layer = layer.ValueKind == JsonValueKind.Number ? layer.GetInt32() : LayerMask.NameToLayer(layer.GetString());
-        if (node.TryGetProperty("tag", out var tag)) go.tag = tag.GetString();
-        if (node.TryGetProperty("active", out var active) && !active.GetBoolean()) go.SetActive(false);
         var tr = go.transform;
-        if (node.TryGetProperty("position", out var p)) tr.localPosition = (Vector3)Convert(p, typeof(Vector3), path);
-        if (node.TryGetProperty("rotation", out var q)) tr.localRotation = (Quaternion)Convert(q, typeof(Quaternion), path);
-        if (node.TryGetProperty("scale", out var s)) tr.localScale = (Vector3)Convert(s, typeof(Vector3), path);
+        if (parent != null) tr.Link(parent);
+        if (node.TryGetProperty("layer", out var layer)) go.layer = LayerMask.NameToLayer(layer.GetString());
+        if (node.TryGetProperty("active", out var active) && !active.GetBoolean()) go.SetActive(false);
+        if (node.TryGetProperty("position", out var p)) tr.localPosition = (Vector3)Convert(p, typeof(Vector3));
+        if (node.TryGetProperty("rotation", out var q)) tr.localRotation = (Quaternion)Convert(q, typeof(Quaternion));
         if (node.TryGetProperty("components", out var components))
-            foreach (var entry in components.EnumerateArray()) AddComponent(go, entry, path);
+        {
+            foreach (var entry in components.EnumerateArray())
+            {
+                var c = (Component)Activator.CreateInstance(AssetStore.FindType(entry.GetProperty("type").GetString()), true);
+                go.AttachComponent(c);
+                if (entry.TryGetProperty("fields", out var fields)) _pending.Add((c, fields));
+            }
+        }
         if (node.TryGetProperty("children", out var children))
-            foreach (var child in children.EnumerateArray()) BuildNode(child, tr, path, "GameObject");
+            foreach (var child in children.EnumerateArray()) BuildNode(child, tr, path);
         return go;
     }
 
-    private void AddComponent(GameObject go, JsonElement entry, string path)
-    {
-        var typeName = entry.GetProperty("type").GetString();
-        var type = AssetStore.FindType(typeName);
-        if (type == null || !typeof(Component).IsAssignableFrom(type))
-            throw new InvalidDataException($"'{_address}' {path}: unknown component type '{typeName}'.");
-        Component c = type.IsInstanceOfType(go.transform) ? go.transform : null;
-        if (c == null)
-        {
-            c = (Component)Activator.CreateInstance(type, true);
-            go.AttachComponent(c);
-        }
-        if (entry.TryGetProperty("enabled", out var enabled))
-        {
-            if (c is Behaviour b) b._behaviourEnabled = enabled.GetBoolean();
-            else type.GetProperty("enabled")?.SetValue(c, enabled.GetBoolean());
-        }
-        if (entry.TryGetProperty("fields", out var fields)) _pending.Add((c, fields, $"{path} {type.Name}"));
-    }
-
+    // Fields are set once the whole tree exists, so that "/Root/Child" references find their objects.
     internal void Finish()
     {
-        foreach (var (target, fields, where) in _pending) SetFields(target, fields, where);
+        foreach (var (target, fields) in _pending) SetFields(target, fields);
     }
 
-    internal void SetFields(object target, JsonElement fields, string where)
+    internal void SetFields(object target, JsonElement fields)
     {
         var type = target.GetType();
         foreach (var prop in fields.EnumerateObject())
         {
-            var at = $"'{_address}' {where}.{prop.Name}";
-            var field = FindField(type, prop.Name);
-            if (field != null)
+            if (FindField(type, prop.Name) is { } field)
             {
-                field.SetValue(target, Convert(prop.Value, field.FieldType, at));
+                field.SetValue(target, Convert(prop.Value, field.FieldType));
                 continue;
             }
-            var property = type.GetProperty(prop.Name, BindingFlags.Instance | BindingFlags.Public);
-            if (property?.SetMethod == null || !property.SetMethod.IsPublic || property.GetIndexParameters().Length > 0)
-                throw new InvalidDataException($"{at}: {type.FullName} has no serialized field '{prop.Name}'.");
-            property.SetValue(target, Convert(prop.Value, property.PropertyType, at));
+            var property = type.GetProperty(prop.Name, BindingFlags.Instance | BindingFlags.Public)
+                ?? throw new InvalidDataException($"'{_address}': {type.FullName} has no serialized field '{prop.Name}'.");
+            property.SetValue(target, Convert(prop.Value, property.PropertyType));
         }
     }
 
     private static FieldInfo FindField(Type type, string name)
     {
         const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        for (var t = type; t != null && t != typeof(object); t = t.BaseType)
-        {
-            var f = t.GetField(name, flags) ?? t.GetField($"<{name}>k__BackingField", flags);
-            if (f != null && Cloner.IsSerialized(f)) return f;
-        }
+        for (var t = type; t != null; t = t.BaseType)
+            if (t.GetField(name, flags) is { } f && Cloner.IsSerialized(f)) return f;
         return null;
     }
 
-    private object Convert(JsonElement e, Type t, string at)
+    private object Convert(JsonElement e, Type t)
     {
-        t = Nullable.GetUnderlyingType(t) ?? t;
-        if (e.ValueKind == JsonValueKind.Null) return t.IsValueType ? Activator.CreateInstance(t) : null;
-        if (t == typeof(string)) return e.ValueKind == JsonValueKind.String ? e.GetString() : e.GetRawText();
+        if (t == typeof(string)) return e.GetString();
         if (t == typeof(bool)) return e.GetBoolean();
-        if (t.IsEnum)
-            return e.ValueKind == JsonValueKind.Number ? Enum.ToObject(t, e.GetInt64()) : Enum.Parse(t, e.GetString(), true);
-        if (t == typeof(float) || t == typeof(double)) return System.Convert.ChangeType(e.GetDouble(), t);
-        if (t.IsPrimitive || t == typeof(decimal)) return System.Convert.ChangeType(e.GetDecimal(), t);
-        if (e.ValueKind == JsonValueKind.Array && ConvertVector(e, t) is { } vector) return vector;
-        if (t == typeof(LayerMask))
+        if (t.IsEnum) return Enum.Parse(t, e.GetString());
+        if (t.IsPrimitive) return System.Convert.ChangeType(e.GetDouble(), t);
+        if (t == typeof(Vector3) || t == typeof(Quaternion))
         {
-            return e.ValueKind == JsonValueKind.Number ? new LayerMask { value = e.GetInt32() }
-                : new LayerMask { value = LayerMask.GetMask(e.ValueKind == JsonValueKind.String
-                    ? new[] { e.GetString() } : e.EnumerateArray().Select(x => x.GetString()).ToArray()) };
+            var f = e.EnumerateArray().Select(x => x.GetSingle()).ToArray();
+            return t == typeof(Vector3) ? new Vector3(f[0], f[1], f[2]) : Quaternion.Euler(f[0], f[1], f[2]);
         }
-        if (typeof(Object).IsAssignableFrom(t)) return Reference(e.GetString(), t, at);
-        if (e.ValueKind == JsonValueKind.String && t.GetConstructor(new[] { typeof(string) }) is { } ctor)
-            return ctor.Invoke(new object[] { e.GetString() });
-        if (t.IsArray && e.ValueKind == JsonValueKind.Array)
+        if (typeof(Object).IsAssignableFrom(t)) return Reference(e.GetString(), t);
+        if (e.ValueKind == JsonValueKind.String) return Activator.CreateInstance(t, e.GetString());
+        if (t.IsArray)
         {
-            var items = e.EnumerateArray().ToList();
-            var array = Array.CreateInstance(t.GetElementType(), items.Count);
-            for (int i = 0; i < items.Count; i++) array.SetValue(Convert(items[i], t.GetElementType(), $"{at}[{i}]"), i);
+            var items = e.EnumerateArray().Select(x => Convert(x, t.GetElementType())).ToArray();
+            var array = Array.CreateInstance(t.GetElementType(), items.Length);
+            items.CopyTo(array, 0);
             return array;
         }
-        if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && e.ValueKind == JsonValueKind.Array)
+        var args = t.IsGenericType ? t.GetGenericArguments() : null;
+        if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
         {
-            var list = (System.Collections.IList)Activator.CreateInstance(t);
-            int i = 0;
-            foreach (var item in e.EnumerateArray()) list.Add(Convert(item, t.GetGenericArguments()[0], $"{at}[{i++}]"));
+            var list = (IList)Activator.CreateInstance(t);
+            foreach (var item in e.EnumerateArray()) list.Add(Convert(item, args[0]));
             return list;
         }
-        if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>) && e.ValueKind == JsonValueKind.Object)
+        if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>))
         {
-            var args = t.GetGenericArguments();
-            var dict = (System.Collections.IDictionary)Activator.CreateInstance(t);
+            var dict = (IDictionary)Activator.CreateInstance(t);
             foreach (var prop in e.EnumerateObject())
             {
-                var key = args[0] == typeof(string) ? prop.Name
-                    : args[0].IsEnum ? Enum.Parse(args[0], prop.Name, true)
-                    : System.Convert.ChangeType(prop.Name, args[0], System.Globalization.CultureInfo.InvariantCulture);
-                dict[key] = Convert(prop.Value, args[1], $"{at}[{prop.Name}]");
+                var key = args[0].IsEnum ? Enum.Parse(args[0], prop.Name) : System.Convert.ChangeType(prop.Name, args[0], CultureInfo.InvariantCulture);
+                dict[key] = Convert(prop.Value, args[1]);
             }
             return dict;
         }
-        if (e.ValueKind == JsonValueKind.Object && !t.IsAbstract && !t.IsInterface)
-        {
-            var instance = t.IsValueType ? Activator.CreateInstance(t) : Cloner.CreateObject(t);
-            SetFields(instance, e, at.Substring(at.IndexOf(' ') + 1));
-            return instance;
-        }
-        throw new InvalidDataException($"{at}: cannot read JSON {e.ValueKind} as {t.FullName}.");
+        var instance = Activator.CreateInstance(t, true);
+        SetFields(instance, e);
+        return instance;
     }
 
-    private static object ConvertVector(JsonElement e, Type t)
+    // "/Root/Child" is an object of the same tree, anything else an asset address; a GameObject gives its component of type t.
+    private Object Reference(string value, Type t)
     {
-        var f = e.EnumerateArray().Select(x => x.ValueKind == JsonValueKind.Number ? x.GetSingle() : float.NaN).ToArray();
-        float At(int i, float fallback) => i < f.Length ? f[i] : fallback;
-        if (t == typeof(Vector2)) return new Vector2(At(0, 0), At(1, 0));
-        if (t == typeof(Vector3)) return new Vector3(At(0, 0), At(1, 0), At(2, 0));
-        if (t == typeof(Vector4)) return new Vector4(At(0, 0), At(1, 0), At(2, 0), At(3, 0));
-        if (t == typeof(Quaternion))
-            return f.Length == 4 ? new Quaternion(f[0], f[1], f[2], f[3]) : Quaternion.Euler(At(0, 0), At(1, 0), At(2, 0));
-        if (t == typeof(Color)) return new Color(At(0, 0), At(1, 0), At(2, 0), At(3, 1));
-        return null;
-    }
-
-    private Object Reference(string value, Type t, string at)
-    {
-        if (string.IsNullOrEmpty(value)) return null;
-        Object found;
-        if (value.StartsWith("/"))
-        {
-            if (!_paths.TryGetValue(value.TrimEnd('/'), out var go))
-                throw new InvalidDataException($"{at}: no object at path '{value}' in '{_address}'.");
-            found = go;
-        }
-        else found = AssetStore.Load(value);
-        if (t.IsInstanceOfType(found)) return found;
-        if (found is GameObject g && typeof(Component).IsAssignableFrom(t) && g.GetComponent(t) is { } c) return c;
-        throw new InvalidDataException($"{at}: '{value}' is not a {t.FullName}.");
-    }
-}
-
-internal static class TypeIndex
-{
-    private static readonly Dictionary<string, Type> _byName = new Dictionary<string, Type>();
-    private static List<Type> _types;
-    private static int _assemblyCount = -1;
-
-    internal static List<Type> Types()
-    {
-        if (_assemblyCount < 0)
-        {
-            var loaded = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name).ToHashSet();
-            foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
-            {
-                try
-                {
-                    var name = AssemblyName.GetAssemblyName(file);
-                    if (!loaded.Contains(name.Name)) Assembly.Load(name);
-                }
-                catch (Exception)
-                {
-                }
-            }
-        }
-        var assemblies = AppDomain.CurrentDomain.GetAssemblies();
-        if (assemblies.Length != _assemblyCount)
-        {
-            _assemblyCount = assemblies.Length;
-            _byName.Clear();
-            var stubs = typeof(Object).Assembly;
-            _types = assemblies.Where(a => !a.IsDynamic && (a == stubs || a.GetReferencedAssemblies().Any(r => r.Name == stubs.GetName().Name)))
-                .SelectMany(a =>
-                {
-                    try
-                    {
-                        return a.GetTypes();
-                    }
-                    catch (ReflectionTypeLoadException e)
-                    {
-                        return e.Types.Where(t => t != null).ToArray();
-                    }
-                }).ToList();
-        }
-        return _types;
-    }
-
-    internal static Type Find(string name)
-    {
-        var types = Types();
-        if (_byName.TryGetValue(name, out var found)) return found;
-        var matches = types.Where(t => t.FullName == name).Take(1).ToList();
-        if (matches.Count == 0) matches = types.Where(t => t.Name == name).ToList();
-        if (matches.Count > 1) throw new AmbiguousMatchException($"Type name '{name}' is ambiguous: {string.Join(", ", matches)}.");
-        return _byName[name] = matches.FirstOrDefault();
+        var found = value.StartsWith("/") ? _paths[value] : AssetStore.Load(value);
+        return t.IsInstanceOfType(found) ? found : ((GameObject)found).GetComponent(t);
     }
 }

@@ -1,28 +1,18 @@
-// Stand-in for Unity's UnityEngine (not Unity): Instantiate's copy of a GameObject tree or an asset, serialized fields only.
+// Stand-in for Unity's UnityEngine (not Unity): Instantiate's copy of a GameObject tree, serialized fields only.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine;
 
 internal static class Cloner
 {
-    internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+    internal static Object Clone(Object original, Transform parent, bool worldPositionStays)
     {
-        if (original is null || original._destroyed)
-            throw new ArgumentException("The Object you want to instantiate is null.");
         var map = new Dictionary<Object, Object>();
-        var source = original as GameObject ?? (original as Component)?.gameObject;
-        if (source is null)
-        {
-            var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-            CopyFields(original, copy, map);
-            copy.name = original.name + "(Clone)";
-            return copy;
-        }
+        var source = original as GameObject ?? ((Component)original).gameObject;
         var root = CloneTree(source, map);
         foreach (var pair in map) if (pair.Key is Component c && c is not Transform) CopyFields(c, pair.Value, map);
         root.name = source.name + "(Clone)";
@@ -30,12 +20,7 @@ internal static class Cloner
         var st = source.transform;
         if (parent is null) root.MoveToScene(SceneManager.Active);
         else t.Link(parent);
-        if (position.HasValue)
-        {
-            t.position = position.Value;
-            t.rotation = rotation.Value;
-        }
-        else if (parent is null || worldPositionStays)
+        if (parent is null || worldPositionStays)
         {
             t.position = st.position;
             t.rotation = st.rotation;
@@ -48,12 +33,7 @@ internal static class Cloner
     private static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
     {
         var st = source.transform;
-        var go = new GameObject(source.name, st is RectTransform, null)
-        {
-            layer = source.layer,
-            tag = source.tag,
-            hideFlags = source.hideFlags
-        };
+        var go = new GameObject(source.name, st is RectTransform) { layer = source.layer, tag = source.tag };
         if (!source.activeSelf) go.SetActive(false);
         map[source] = go;
         map[st] = go.transform;
@@ -80,60 +60,37 @@ internal static class Cloner
             && !typeof(Delegate).IsAssignableFrom(f.FieldType);
     }
 
-    private static readonly object Skip = new object();
-
-    private static void CopyFields(object source, object target, Dictionary<Object, Object> map, int depth = 0)
+    private static void CopyFields(object source, object target, Dictionary<Object, Object> map)
     {
-        for (var t = source.GetType(); t != null && t != typeof(object) && t != typeof(Object); t = t.BaseType)
+        for (var t = source.GetType(); t != typeof(object) && t != typeof(Object); t = t.BaseType)
         {
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                var value = IsSerialized(f) ? Copy(f.GetValue(source), map, depth) : Skip;
-                if (value != Skip) f.SetValue(target, value);
-            }
+                if (IsSerialized(f)) f.SetValue(target, Copy(f.GetValue(source), map));
         }
     }
 
-    private static object Copy(object value, Dictionary<Object, Object> map, int depth)
+    // A copy of a serialized value (arrays, List, Dictionary, structs and [Serializable] classes) with references into the cloned tree re-pointed.
+    private static object Copy(object value, Dictionary<Object, Object> map)
     {
         if (value is Object o) return map.TryGetValue(o, out var mapped) ? mapped : o;
-        var type = value?.GetType();
-        bool system = type?.Assembly == typeof(object).Assembly;
-        if (value is null || value is string || type.IsPrimitive || type.IsEnum || (system && type.IsValueType) || depth > 10) return value;
-        var list = value is Array a ? Array.CreateInstance(type.GetElementType(), a.Length)
-            : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? (IList)Activator.CreateInstance(type) : null;
-        if (list != null)
+        if (value is Array a)
         {
-            int i = 0;
-            foreach (var item in (IList)value)
-            {
-                var copy = Copy(item, map, depth + 1);
-                copy = copy == Skip ? item : copy;
-                if (list.IsFixedSize) list[i++] = copy;
-                else list.Add(copy);
-            }
-            return list;
+            var array = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
+            for (int i = 0; i < a.Length; i++) array.SetValue(Copy(a.GetValue(i), map), i);
+            return array;
         }
-        if (value is IDictionary dict && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+        var type = value?.GetType();
+        if (type is { IsGenericType: true } && (type.GetGenericTypeDefinition() == typeof(List<>) || type.GetGenericTypeDefinition() == typeof(Dictionary<,>)))
         {
-            var copy = (IDictionary)Activator.CreateInstance(type);
-            foreach (DictionaryEntry e in dict)
-            {
-                var v = Copy(e.Value, map, depth + 1);
-                copy[Copy(e.Key, map, depth + 1)] = v == Skip ? e.Value : v;
-            }
+            var copy = Activator.CreateInstance(type);
+            if (copy is IDictionary d) foreach (DictionaryEntry e in (IDictionary)value) d[Copy(e.Key, map)] = Copy(e.Value, map);
+            else foreach (var item in (IList)value) ((IList)copy).Add(Copy(item, map));
             return copy;
         }
-        if (system || value is Delegate || !(type.IsValueType || type.IsDefined(typeof(SerializableAttribute), false))) return Skip;
-        var target = type.IsValueType ? Activator.CreateInstance(type) : CreateObject(type);
-        CopyFields(value, target, map, depth + 1);
+        if (value is null || type.IsPrimitive || type.IsEnum || type.Assembly == typeof(object).Assembly
+            || !(type.IsValueType || type.IsDefined(typeof(SerializableAttribute), false))) return value;
+        var target = Activator.CreateInstance(type, true);
+        CopyFields(value, target, map);
         return target;
-    }
-
-    internal static object CreateObject(Type type)
-    {
-        return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-            ? Activator.CreateInstance(type, true)
-            : RuntimeHelpers.GetUninitializedObject(type);
     }
 }

@@ -12,20 +12,10 @@ public class Component : Object
 
     public GameObject gameObject { get; internal set; }
     public Transform transform => gameObject.transform;
-    public string tag
-    {
-        get => gameObject.tag;
-        set => gameObject.tag = value;
-    }
 
-    public bool CompareTag(string value) => gameObject.CompareTag(value);
+    public bool CompareTag(string value) => gameObject.tag == value;
+
     public T GetComponent<T>() => gameObject.GetComponent<T>();
-
-    public Component GetComponent(Type type) => gameObject.GetComponent(type);
-
-    public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-
-    public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 
     public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 
@@ -43,11 +33,9 @@ public class Behaviour : Component
         get => _behaviourEnabled;
         set
         {
-            if (_behaviourEnabled != value)
-            {
-                _behaviourEnabled = value;
-                Lifecycle.OnEnabledChanged(this);
-            }
+            if (_behaviourEnabled == value) return;
+            _behaviourEnabled = value;
+            Lifecycle.OnEnabledChanged(this);
         }
     }
 
@@ -60,14 +48,17 @@ public class MonoBehaviour : Behaviour
 
 public class ScriptableObject : Object
 {
-    public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-    public static ScriptableObject CreateInstance(Type type)
+    public static T CreateInstance<T>() where T : ScriptableObject
     {
-        var so = (ScriptableObject)Activator.CreateInstance(type, true);
-        Lifecycle.Send(so, Message.Awake);
-        Lifecycle.Send(so, Message.OnEnable);
+        var so = (T)Activator.CreateInstance(typeof(T), true);
+        so.Awaken();
         return so;
+    }
+
+    internal void Awaken()
+    {
+        Lifecycle.Send(this, Message.Awake);
+        Lifecycle.Send(this, Message.OnEnable);
     }
 }
 
@@ -75,21 +66,8 @@ public class TextAsset : Object
 {
     private readonly byte[] _bytes;
 
-    public TextAsset() : this("")
-    {
-    }
-
-    public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text))
-    {
-    }
-
-    internal TextAsset(byte[] bytes)
-    {
-        _bytes = bytes;
-    }
+    internal TextAsset(byte[] bytes) => _bytes = bytes;
 
     public byte[] bytes => (byte[])_bytes.Clone();
     public string text => Encoding.UTF8.GetString(_bytes);
-
-    public override string ToString() => text;
 }

@@ -18,10 +18,7 @@ public enum EnginePhase
 public static class EngineLoop
 {
     private static readonly ConcurrentQueue<Action> _posted = new ConcurrentQueue<Action>();
-    private static readonly List<(int frame, Action action)>[] _queued =
-    {
-        new List<(int, Action)>(), new List<(int, Action)>(), new List<(int, Action)>()
-    };
+    private static readonly List<(int frame, Action action)>[] _queued = { new(), new(), new() };
     private static bool _initialized;
     private static List<MethodInfo> _afterSceneLoad;
 
@@ -32,28 +29,28 @@ public static class EngineLoop
 
     public static int FrameCount => Time.frameCount;
 
+    // Runs the [RuntimeInitializeOnLoadMethod] methods: SubsystemRegistration, then BeforeSceneLoad; AfterSceneLoad ones after the boot scene.
     public static void Initialize()
     {
         SynchronizationContext.SetSynchronizationContext(new EngineSynchronizationContext());
         if (_initialized) return;
         _initialized = true;
-        var methods = TypeIndex.Types()
+        var methods = AssetStore.Types()
             .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
-            .Where(p => p.a != null && p.m.GetParameters().Length == 0 && !p.m.ContainsGenericParameters)
+            .Where(p => p.a != null)
             .ToList();
-        var order = new[] { 4, 2, 3, 1 };
-        foreach (var p in methods.Where(p => p.a.loadType != 0).OrderBy(p => Array.IndexOf(order, (int)p.a.loadType)))
-            Run(() => p.m.Invoke(null, BindingFlags.DoNotWrapExceptions, null, null, null));
-        _afterSceneLoad = methods.Where(p => p.a.loadType == RuntimeInitializeLoadType.AfterSceneLoad).Select(p => p.m).ToList();
+        foreach (var p in methods.Where(p => p.a.loadType != 0).OrderByDescending(p => p.a.loadType)) Invoke(p.m);
+        _afterSceneLoad = methods.Where(p => p.a.loadType == 0).Select(p => p.m).ToList();
     }
+
+    private static void Invoke(MethodInfo method) => Run(() => method.Invoke(null, BindingFlags.DoNotWrapExceptions, null, null, null));
 
     internal static void RunAfterSceneLoad()
     {
         var methods = _afterSceneLoad;
         _afterSceneLoad = null;
-        foreach (var m in methods ?? new List<MethodInfo>())
-            Run(() => m.Invoke(null, BindingFlags.DoNotWrapExceptions, null, null, null));
+        methods?.ForEach(Invoke);
     }
 
     public static void RunFrames(int count)
@@ -86,15 +83,9 @@ public static class EngineLoop
         Pump();
     }
 
-    public static void Enqueue(EnginePhase phase, Action action)
-    {
-        _queued[(int)phase].Add((Time.frameCount, action));
-    }
+    public static void Enqueue(EnginePhase phase, Action action) => _queued[(int)phase].Add((Time.frameCount, action));
 
-    public static void Post(Action action)
-    {
-        _posted.Enqueue(action);
-    }
+    public static void Post(Action action) => _posted.Enqueue(action);
 
     public static void Pump()
     {
@@ -140,18 +131,15 @@ public static class Time
 {
     private const float Step = 1f / 60f;
 
-    public static float timeScale { get; set; } = 1f;
     public static float unscaledDeltaTime => Step;
-    public static float deltaTime => Step * timeScale;
-    public static float fixedDeltaTime { get; set; } = Step;
-    public static float time { get; private set; }
+    public static float deltaTime => Step;
+    public static float fixedDeltaTime => Step;
     public static float unscaledTime { get; private set; }
     public static int frameCount { get; private set; }
 
     internal static void Advance()
     {
         frameCount++;
-        time += deltaTime;
         unscaledTime += Step;
     }
 }

@@ -17,29 +17,24 @@ public sealed class GameObject : Object
     {
     }
 
-    public GameObject(string name, params Type[] components) : this(name, false, null)
+    public GameObject(string name) : this(name, false)
     {
         MoveToScene(SceneManager.Active);
-        foreach (var type in components) AddComponent(type);
     }
 
-    internal GameObject(string name, bool rect, SceneData scene)
+    internal GameObject(string name, bool rect)
     {
         this.name = name;
-        _scene = scene;
         AttachComponent(rect ? new RectTransform() : new Transform());
     }
 
     public Transform transform => _transform;
-    public GameObject gameObject => this;
     public int layer { get; set; }
     public string tag { get; set; } = "Untagged";
     public bool activeSelf => _activeSelf;
     public bool activeInHierarchy => _activeSelf && (_transform._parent is null || _transform._parent.gameObject.activeInHierarchy);
     public Scene scene => new Scene(_scene?.handle ?? 0);
     internal bool IsLive => _scene != null && !_destroyed;
-
-    public bool CompareTag(string value) => tag == value;
 
     public void SetActive(bool value)
     {
@@ -53,9 +48,6 @@ public sealed class GameObject : Object
 
     public Component AddComponent(Type componentType)
     {
-        foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-            foreach (var t in req.types)
-                if (t != null && GetComponent(t) is null) AddComponent(t);
         var c = (Component)Activator.CreateInstance(componentType, true);
         AttachComponent(c);
         if (IsLive && activeInHierarchy) Lifecycle.Wake(c);
@@ -66,18 +58,12 @@ public sealed class GameObject : Object
     {
         c.gameObject = this;
         _components.Add(c);
-        if (c is Transform t && _transform is null) _transform = t;
+        _transform ??= c as Transform;
     }
 
     public T GetComponent<T>() => _components.OfType<T>().FirstOrDefault();
 
     public Component GetComponent(Type type) => _components.FirstOrDefault(type.IsInstanceOfType);
-
-    public bool TryGetComponent<T>(out T component)
-    {
-        component = GetComponent<T>();
-        return component != null;
-    }
 
     public T[] GetComponents<T>() => _components.OfType<T>().ToArray();
 
@@ -101,24 +87,18 @@ public sealed class GameObject : Object
     {
         for (var t = _transform; t is not null; t = t._parent)
         {
-            if (includeInactive || t.gameObject.activeInHierarchy)
-            {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
+            if ((includeInactive || t.gameObject.activeInHierarchy) && t.gameObject.GetComponent<T>() is { } c) return c;
         }
         return default;
     }
 
-    public static GameObject Find(string name)
-    {
-        return SceneManager.LiveObjects().FirstOrDefault(go => go.name == name);
-    }
-
     internal void MoveToScene(SceneData target)
     {
-        if (_transform._parent is null && _scene != null) _scene.roots.Remove(this);
-        if (_transform._parent is null && target != null) target.roots.Add(this);
+        if (_transform._parent is null)
+        {
+            _scene?.roots.Remove(this);
+            target.roots.Add(this);
+        }
         SetSceneRecursive(target);
     }
 

@@ -22,22 +22,17 @@ internal static class Lifecycle
 {
     private static readonly Dictionary<Type, MethodInfo[]> _messages = new Dictionary<Type, MethodInfo[]>();
     private static readonly List<Component> _ticking = new List<Component>();
-    private static readonly List<(Object target, float time)> _destroyQueue = new List<(Object, float)>();
+    private static readonly List<Object> _destroyQueue = new List<Object>();
 
     private static MethodInfo[] MessagesOf(Type type)
     {
         if (!_messages.TryGetValue(type, out var methods))
         {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             methods = new MethodInfo[8];
             foreach (Message m in Enum.GetValues(typeof(Message)))
-            {
-                for (var t = type; t != null && t != typeof(Object) && methods[(int)m] == null; t = t.BaseType)
-                {
-                    methods[(int)m] = t.GetMethod(m.ToString(),
-                        BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
-                        null, Type.EmptyTypes, null);
-                }
-            }
+                for (var t = type; t != typeof(Object) && methods[(int)m] == null; t = t.BaseType)
+                    methods[(int)m] = t.GetMethod(m.ToString(), flags, null, Type.EmptyTypes, null);
             _messages[type] = methods;
         }
         return methods;
@@ -49,9 +44,8 @@ internal static class Lifecycle
         if (method != null) EngineLoop.Run(() => method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null));
     }
 
-    private static bool IsEnabled(Component c) => c is not Behaviour b || b._behaviourEnabled;
-
-    private static bool IsRunning(Component c) => !c._destroyed && IsEnabled(c) && c.gameObject.IsLive && c.gameObject.activeInHierarchy;
+    private static bool IsRunning(Component c) =>
+        !c._destroyed && (c is not Behaviour b || b._behaviourEnabled) && c.gameObject.IsLive && c.gameObject.activeInHierarchy;
 
     internal static void Wake(Component c)
     {
@@ -60,12 +54,7 @@ internal static class Lifecycle
         if (!c._wasAwoken)
         {
             c._wasAwoken = true;
-            var m = MessagesOf(c.GetType());
-            if (m[(int)Message.Start] != null || m[(int)Message.FixedUpdate] != null || m[(int)Message.Update] != null
-                || m[(int)Message.LateUpdate] != null)
-            {
-                _ticking.Add(c);
-            }
+            if (MessagesOf(c.GetType())[(int)Message.Start..((int)Message.LateUpdate + 1)].Any(m => m != null)) _ticking.Add(c);
             Send(c, Message.Awake);
         }
         if (!c._onEnableSent && IsRunning(c))
@@ -130,24 +119,18 @@ internal static class Lifecycle
                 }
             }
         }
-        var message = phase == EnginePhase.FixedUpdate ? Message.FixedUpdate
-            : phase == EnginePhase.Update ? Message.Update : Message.LateUpdate;
-        foreach (var c in snapshot) if (c._startSent && IsRunning(c)) Send(c, message);
+        foreach (var c in snapshot) if (c._startSent && IsRunning(c)) Send(c, Message.FixedUpdate + (int)phase);
     }
 
-    internal static void QueueDestroy(Object target, float time)
-    {
-        _destroyQueue.Add((target, time));
-    }
+    internal static void QueueDestroy(Object target) => _destroyQueue.Add(target);
 
     internal static void ProcessDestroyQueue()
     {
-        while (true)
+        while (_destroyQueue.Count > 0)
         {
-            var due = _destroyQueue.Where(d => d.time <= Time.time + 1e-4f).ToList();
-            if (due.Count == 0) return;
-            _destroyQueue.RemoveAll(d => d.time <= Time.time + 1e-4f);
-            foreach (var d in due) DestroyNow(d.target);
+            var due = _destroyQueue.ToList();
+            _destroyQueue.Clear();
+            due.ForEach(DestroyNow);
         }
     }
 
@@ -171,11 +154,6 @@ internal static class Lifecycle
         }
         else if (target is Component c)
         {
-            if (c is Transform)
-            {
-                Debug.LogError("Destroying the transform component is not allowed.");
-                return;
-            }
             Disable(c);
             if (c._wasAwoken) Send(c, Message.OnDestroy);
             c.gameObject._components.Remove(c);

@@ -10,13 +10,7 @@ namespace UnityEngine;
 public enum HideFlags
 {
     None = 0,
-    HideInHierarchy = 1,
-    HideInInspector = 2,
-    DontSaveInEditor = 4,
-    NotEditable = 8,
     DontSaveInBuild = 16,
-    DontUnloadUnusedAsset = 32,
-    DontSave = 52,
     HideAndDontSave = 61
 }
 
@@ -72,47 +66,20 @@ public class Object
 
     public static implicit operator bool(Object o) => !IsNull(o);
 
-    public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
+    public static T Instantiate<T>(T original, Transform parent = null, bool worldPositionStays = false) where T : Object =>
+        (T)Cloner.Clone(original, parent, worldPositionStays);
 
-    public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
-
-    public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-    {
-        return (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
-    }
-
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-    {
-        return (T)Cloner.Clone(original, null, false, position, rotation);
-    }
-
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-    {
-        return (T)Cloner.Clone(original, parent, false, position, rotation);
-    }
-
-    public static void Destroy(Object obj, float t = 0f)
-    {
-        if (obj is not null && !obj._destroyed) Lifecycle.QueueDestroy(obj, Time.time + t);
-    }
-
-    public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => Lifecycle.DestroyNow(obj);
+    public static void Destroy(Object obj) => Lifecycle.QueueDestroy(obj);
 
     public static void DontDestroyOnLoad(Object target)
     {
-        var go = target as GameObject ?? (target as Component)?.gameObject;
-        if (go is null || go._destroyed || go._scene == null) return;
+        var go = target as GameObject ?? ((Component)target).gameObject;
         go.transform.root.gameObject.MoveToScene(SceneManager.DontDestroyScene);
     }
 
     public static T FindAnyObjectByType<T>() where T : Object => FindObjectsByType<T>().FirstOrDefault();
 
-    public static T FindFirstObjectByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.InstanceID).FirstOrDefault();
-
-    public static T[] FindObjectsByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None);
-
-    public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object =>
-        FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
+    public static T[] FindObjectsByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
 
     public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
     {

@@ -11,12 +11,6 @@ public class Transform : Component
     public Quaternion localRotation { get; set; } = Quaternion.identity;
     public Vector3 localScale { get; set; } = Vector3.one;
 
-    public Vector3 localEulerAngles
-    {
-        get => localRotation.eulerAngles;
-        set => localRotation = Quaternion.Euler(value);
-    }
-
     public Vector3 position
     {
         get => _parent is null ? localPosition : _parent.TransformPoint(localPosition);
@@ -29,33 +23,13 @@ public class Transform : Component
         set => localRotation = _parent is null ? value : Quaternion.Inverse(_parent.rotation) * value;
     }
 
-    public Vector3 eulerAngles
-    {
-        get => rotation.eulerAngles;
-        set => rotation = Quaternion.Euler(value);
-    }
 
+    public Vector3 eulerAngles => rotation.eulerAngles;
     public Vector3 lossyScale => _parent is null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
 
-    public Vector3 forward
-    {
-        get => rotation * Vector3.forward;
-        set => rotation = Quaternion.LookRotation(value);
-    }
-
-    public Vector3 right => rotation * Vector3.right;
-    public Vector3 up => rotation * Vector3.up;
-
-    public Transform parent
-    {
-        get => _parent;
-        set => SetParent(value, true);
-    }
-
+    public Vector3 forward => rotation * Vector3.forward;
+    public Transform parent => _parent;
     public Transform root => _parent is null ? this : _parent.root;
-    public int childCount => _children.Count;
-
-    public Transform GetChild(int index) => _children[index];
 
     public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
     {
@@ -77,20 +51,7 @@ public class Transform : Component
 
     public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
-    public Transform Find(string n)
-    {
-        Transform current = this;
-        foreach (var part in n.Split('/'))
-        {
-            current = current._children.Find(c => c.name == part);
-            if (current is null) return null;
-        }
-        return current;
-    }
-
-    public void SetParent(Transform newParent) => SetParent(newParent, true);
-
-    public void SetParent(Transform newParent, bool worldPositionStays)
+    public void SetParent(Transform newParent, bool worldPositionStays = true)
     {
         if (newParent == _parent) return;
         var worldPosition = position;
@@ -135,12 +96,6 @@ public sealed class RectTransform : Transform
     }
 
     public Vector2 sizeDelta { get; set; }
-
-    public Vector2 anchoredPosition
-    {
-        get => new Vector2(localPosition.x, localPosition.y);
-        set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-    }
 
     public void SetSizeWithCurrentAnchors(Axis axis, float size)
     {

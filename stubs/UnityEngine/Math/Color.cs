@@ -7,28 +7,11 @@ namespace UnityEngine
     [Serializable]
     public struct Color : IEquatable<Color>
     {
-        public float r;
-        public float g;
-        public float b;
-        public float a;
+        public float r, g, b, a;
 
-        public Color(float r, float g, float b, float a)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
-        }
-
-        public Color(float r, float g, float b) : this(r, g, b, 1f)
-        {
-        }
+        public Color(float r, float g, float b, float a) => (this.r, this.g, this.b, this.a) = (r, g, b, a);
 
         public static Color red => new Color(1f, 0f, 0f, 1f);
-        public static Color green => new Color(0f, 1f, 0f, 1f);
-        public static Color white => new Color(1f, 1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f, 1f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         public bool Equals(Color other) => r == other.r && g == other.g && b == other.b && a == other.a;
         public override bool Equals(object other) => other is Color c && Equals(c);

@@ -9,18 +9,9 @@ namespace UnityEngine
     {
         public const float kEpsilon = 0.000001f;
 
-        public float x;
-        public float y;
-        public float z;
-        public float w;
+        public float x, y, z, w;
 
-        public Quaternion(float x, float y, float z, float w)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = w;
-        }
+        public Quaternion(float x, float y, float z, float w) => (this.x, this.y, this.z, this.w) = (x, y, z, w);
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
@@ -33,17 +24,13 @@ namespace UnityEngine
         public static Vector3 operator *(Quaternion q, Vector3 p)
         {
             float x2 = q.x * 2f, y2 = q.y * 2f, z2 = q.z * 2f;
-            float xx = q.x * x2, yy = q.y * y2, zz = q.z * z2;
-            float xy = q.x * y2, xz = q.x * z2, yz = q.y * z2;
+            float xx = q.x * x2, yy = q.y * y2, zz = q.z * z2, xy = q.x * y2, xz = q.x * z2, yz = q.y * z2;
             float wx = q.w * x2, wy = q.w * y2, wz = q.w * z2;
             return new Vector3(
                 (1f - (yy + zz)) * p.x + (xy - wz) * p.y + (xz + wy) * p.z,
                 (xy + wz) * p.x + (1f - (xx + zz)) * p.y + (yz - wx) * p.z,
                 (xz - wy) * p.x + (yz + wx) * p.y + (1f - (xx + yy)) * p.z);
         }
-
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) => Dot(lhs, rhs) > 1f - kEpsilon;
-        public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
 
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
@@ -56,10 +43,7 @@ namespace UnityEngine
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             float mag = axis.magnitude;
-            if (mag < Vector3.kEpsilon)
-            {
-                return identity;
-            }
+            if (mag < Vector3.kEpsilon) return identity;
             double half = angle * Mathf.Deg2Rad * 0.5;
             float s = (float)(Math.Sin(half) / mag);
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
@@ -69,10 +53,9 @@ namespace UnityEngine
         public static Quaternion Euler(float x, float y, float z)
         {
             double hx = x * Mathf.Deg2Rad * 0.5, hy = y * Mathf.Deg2Rad * 0.5, hz = z * Mathf.Deg2Rad * 0.5;
-            var qx = new Quaternion((float)Math.Sin(hx), 0f, 0f, (float)Math.Cos(hx));
-            var qy = new Quaternion(0f, (float)Math.Sin(hy), 0f, (float)Math.Cos(hy));
-            var qz = new Quaternion(0f, 0f, (float)Math.Sin(hz), (float)Math.Cos(hz));
-            return qy * qx * qz;
+            return new Quaternion(0f, (float)Math.Sin(hy), 0f, (float)Math.Cos(hy))
+                * new Quaternion((float)Math.Sin(hx), 0f, 0f, (float)Math.Cos(hx))
+                * new Quaternion(0f, 0f, (float)Math.Sin(hz), (float)Math.Cos(hz));
         }
 
         public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
@@ -86,37 +69,27 @@ namespace UnityEngine
                 double m00 = 1 - 2 * (qy * qy + qz * qz), m01 = 2 * (qx * qy - qw * qz), m02 = 2 * (qx * qz + qw * qy);
                 double m10 = 2 * (qx * qy + qw * qz), m11 = 1 - 2 * (qx * qx + qz * qz), m12 = 2 * (qy * qz - qw * qx);
                 double m22 = 1 - 2 * (qx * qx + qy * qy);
-                double ex, ey, ez;
+                double ex, ey, ez = 0;
                 if (m12 < 0.999999 && m12 > -0.999999)
                 {
                     ex = Math.Asin(-m12);
                     ey = Math.Atan2(m02, m22);
                     ez = Math.Atan2(m10, m11);
                 }
-                else if (m12 <= -0.999999)
-                {
-                    ex = Math.PI * 0.5;
-                    ey = Math.Atan2(m01, m00);
-                    ez = 0;
-                }
                 else
                 {
-                    ex = -Math.PI * 0.5;
-                    ey = Math.Atan2(-m01, m00);
-                    ez = 0;
+                    double s = m12 <= -0.999999 ? 1 : -1;
+                    ex = s * Math.PI * 0.5;
+                    ey = Math.Atan2(s * m01, m00);
                 }
                 return new Vector3(WrapDegrees(ex), WrapDegrees(ey), WrapDegrees(ez));
             }
-            set => this = Euler(value);
         }
 
         private static float WrapDegrees(double radians)
         {
             float deg = (float)(radians * (180.0 / Math.PI) % 360.0);
-            if (deg < 0f)
-            {
-                deg += 360f;
-            }
+            if (deg < 0f) deg += 360f;
             return deg > 359.9999f ? 0f : deg + 0f;
         }
 
@@ -125,61 +98,29 @@ namespace UnityEngine
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             float mag = forward.magnitude;
-            if (mag < Vector3.kEpsilon)
-            {
-                return identity;
-            }
+            if (mag < Vector3.kEpsilon) return identity;
             Vector3 z = forward / mag;
             Vector3 x = Vector3.Cross(upwards, z);
             float xMag = x.magnitude;
-            if (xMag < Vector3.kEpsilon)
-            {
-                return FromToRotation(Vector3.forward, z);
-            }
+            if (xMag < Vector3.kEpsilon) return FromToRotation(Vector3.forward, z);
             x /= xMag;
-            return FromBasis(x, Vector3.Cross(z, x), z);
-        }
-
-        // Rotation matrix with columns x, y, z to quaternion.
-        private static Quaternion FromBasis(Vector3 x, Vector3 y, Vector3 z)
-        {
+            Vector3 y = Vector3.Cross(z, x);
+            // Rotation matrix with columns x, y, z to quaternion.
             float trace = x.x + y.y + z.z;
-            Quaternion q;
-            if (trace > 0f)
-            {
-                float root = (float)Math.Sqrt(trace + 1f);
-                float k = 0.5f / root;
-                q = new Quaternion((y.z - z.y) * k, (z.x - x.z) * k, (x.y - y.x) * k, 0.5f * root);
-            }
-            else if (x.x >= y.y && x.x >= z.z)
-            {
-                float root = (float)Math.Sqrt(x.x - y.y - z.z + 1f);
-                float k = 0.5f / root;
-                q = new Quaternion(0.5f * root, (x.y + y.x) * k, (x.z + z.x) * k, (y.z - z.y) * k);
-            }
-            else if (y.y >= z.z)
-            {
-                float root = (float)Math.Sqrt(y.y - z.z - x.x + 1f);
-                float k = 0.5f / root;
-                q = new Quaternion((x.y + y.x) * k, 0.5f * root, (y.z + z.y) * k, (z.x - x.z) * k);
-            }
-            else
-            {
-                float root = (float)Math.Sqrt(z.z - x.x - y.y + 1f);
-                float k = 0.5f / root;
-                q = new Quaternion((x.z + z.x) * k, (y.z + z.y) * k, 0.5f * root, (x.y - y.x) * k);
-            }
+            int i = trace > 0f ? 3 : x.x >= y.y && x.x >= z.z ? 0 : y.y >= z.z ? 1 : 2;
+            float root = (float)Math.Sqrt(i == 3 ? trace + 1f : i == 0 ? x.x - y.y - z.z + 1f : i == 1 ? y.y - z.z - x.x + 1f : z.z - x.x - y.y + 1f);
+            float k = 0.5f / root, h = 0.5f * root;
+            Quaternion q = i == 3 ? new Quaternion((y.z - z.y) * k, (z.x - x.z) * k, (x.y - y.x) * k, h)
+                : i == 0 ? new Quaternion(h, (x.y + y.x) * k, (x.z + z.x) * k, (y.z - z.y) * k)
+                : i == 1 ? new Quaternion((x.y + y.x) * k, h, (y.z + z.y) * k, (z.x - x.z) * k)
+                : new Quaternion((x.z + z.x) * k, (y.z + z.y) * k, h, (x.y - y.x) * k);
             return q.normalized;
         }
 
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
-            Vector3 from = fromDirection.normalized;
-            Vector3 to = toDirection.normalized;
-            if (from == Vector3.zero || to == Vector3.zero)
-            {
-                return identity;
-            }
+            Vector3 from = fromDirection.normalized, to = toDirection.normalized;
+            if (from == Vector3.zero || to == Vector3.zero) return identity;
             float dot = Vector3.Dot(from, to);
             if (dot < -1f + Vector3.kEpsilon)
             {
@@ -199,7 +140,6 @@ namespace UnityEngine
         }
 
         public Quaternion normalized => Normalize(this);
-        public void Normalize() => this = Normalize(this);
 
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => Nlerp(a, b, Mathf.Clamp01(t));
 
@@ -209,15 +149,10 @@ namespace UnityEngine
             return Normalize(new Quaternion(a.x + (s * b.x - t * a.x), a.y + (s * b.y - t * a.y), a.z + (s * b.z - t * a.z), a.w + (s * b.w - t * a.w)));
         }
 
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
         public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             float dot = Dot(a, b);
-            if (Math.Abs(dot) > 0.95f)
-            {
-                return Nlerp(a, b, t);
-            }
+            if (Math.Abs(dot) > 0.95f) return Nlerp(a, b, t);
             double angle = Math.Acos(Math.Abs(dot));
             float inv = (float)(1.0 / Math.Sin(angle));
             float sa = (float)Math.Sin(angle * (1f - t)) * inv;

@@ -9,52 +9,22 @@ namespace UnityEngine
     {
         public const float kEpsilon = 0.00001f;
 
-        public float x;
-        public float y;
-        public float z;
+        public float x, y, z;
 
-        public Vector3(float x, float y, float z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-        }
-
-        public float this[int index]
-        {
-            get => index switch { 0 => x, 1 => y, 2 => z, _ => throw new IndexOutOfRangeException("Invalid Vector3 index!") };
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
-        }
+        public Vector3(float x, float y, float z) => (this.x, this.y, this.z) = (x, y, z);
 
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
         public static Vector3 down => new Vector3(0f, -1f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
-        public static Vector3 back => new Vector3(0f, 0f, -1f);
         public static Vector3 right => new Vector3(1f, 0f, 0f);
-        public static Vector3 left => new Vector3(-1f, 0f, 0f);
 
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
         public Vector3 normalized => Normalize(this);
 
         public void Normalize() => this = Normalize(this);
-        public void Scale(Vector3 scale)
-        {
-            x *= scale.x;
-            y *= scale.y;
-            z *= scale.z;
-        }
 
         public static Vector3 Normalize(Vector3 value)
         {
@@ -64,15 +34,10 @@ namespace UnityEngine
 
         public static float Dot(Vector3 lhs, Vector3 rhs) => lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
 
-        public static Vector3 Cross(Vector3 lhs, Vector3 rhs) => new Vector3(
-            lhs.y * rhs.z - lhs.z * rhs.y,
-            lhs.z * rhs.x - lhs.x * rhs.z,
-            lhs.x * rhs.y - lhs.y * rhs.x);
+        public static Vector3 Cross(Vector3 lhs, Vector3 rhs) =>
+            new Vector3(lhs.y * rhs.z - lhs.z * rhs.y, lhs.z * rhs.x - lhs.x * rhs.z, lhs.x * rhs.y - lhs.y * rhs.x);
 
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
-        public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) =>
             new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
@@ -80,67 +45,25 @@ namespace UnityEngine
         public static Vector3 ClampMagnitude(Vector3 vector, float maxLength) =>
             vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
 
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqrMag = Dot(onNormal, onNormal);
-            return sqrMag < Mathf.Epsilon ? zero : onNormal * (Dot(vector, onNormal) / sqrMag);
-        }
-
         public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
         {
             float sqrMag = Dot(planeNormal, planeNormal);
             return sqrMag < Mathf.Epsilon ? vector : vector - planeNormal * (Dot(vector, planeNormal) / sqrMag);
         }
 
-        public static float Angle(Vector3 from, Vector3 to)
-        {
-            float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < 1e-15f)
-            {
-                return 0f;
-            }
-            float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-            return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-        }
-
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis) =>
-            Angle(from, to) * Mathf.Sign(Dot(axis, Cross(from, to)));
-
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            Vector3 delta = target - current;
-            float sqrDist = delta.sqrMagnitude;
-            if (sqrDist == 0f || (maxDistanceDelta >= 0f && sqrDist <= maxDistanceDelta * maxDistanceDelta))
-            {
-                return target;
-            }
-            return current + delta / (float)Math.Sqrt(sqrDist) * maxDistanceDelta;
-        }
-
         // Unity's direction slerp: rotates from a toward b and interpolates the lengths.
         public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
         {
             t = Mathf.Clamp01(t);
-            float aMag = a.magnitude;
-            float bMag = b.magnitude;
-            if (aMag < kEpsilon || bMag < kEpsilon)
-            {
-                return LerpUnclamped(a, b, t);
-            }
+            float aMag = a.magnitude, bMag = b.magnitude;
+            if (aMag < kEpsilon || bMag < kEpsilon) return LerpUnclamped(a, b, t);
             float dot = Dot(a, b) / (aMag * bMag);
-            if (dot > 1f - kEpsilon)
-            {
-                return LerpUnclamped(a, b, t);
-            }
-            Vector3 aNorm = a / aMag;
-            Vector3 axis;
+            if (dot > 1f - kEpsilon) return LerpUnclamped(a, b, t);
+            Vector3 aNorm = a / aMag, axis;
             float angle;
             if (dot < -1f + kEpsilon)
             {
-                axis = Math.Abs(aNorm.z) > 0.70710678f
-                    ? new Vector3(0f, -aNorm.z, aNorm.y)
-                    : new Vector3(-aNorm.y, aNorm.x, 0f);
-                axis = axis.normalized;
+                axis = (Math.Abs(aNorm.z) > 0.70710678f ? new Vector3(0f, -aNorm.z, aNorm.y) : new Vector3(-aNorm.y, aNorm.x, 0f)).normalized;
                 angle = Mathf.PI * t;
             }
             else
@@ -155,7 +78,6 @@ namespace UnityEngine
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 
         public static bool operator ==(Vector3 lhs, Vector3 rhs) => (lhs - rhs).sqrMagnitude < kEpsilon * kEpsilon;

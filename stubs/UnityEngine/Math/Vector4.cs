@@ -5,29 +5,11 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Vector4 : IEquatable<Vector4>
+    public struct Vector4
     {
-        public float x;
-        public float y;
-        public float z;
-        public float w;
+        public float x, y, z, w;
 
-        public Vector4(float x, float y, float z, float w)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = w;
-        }
-
-        public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
-
-        public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
-        public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
-
-        public bool Equals(Vector4 other) => x == other.x && y == other.y && z == other.z && w == other.w;
-        public override bool Equals(object other) => other is Vector4 v && Equals(v);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+        public Vector4(float x, float y, float z, float w) => (this.x, this.y, this.z, this.w) = (x, y, z, w);
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2}, {3:F2})", x, y, z, w);
     }

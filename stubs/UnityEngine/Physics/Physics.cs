@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
-    public enum SimulationMode { FixedUpdate, Update, Script }
+    public enum SimulationMode { FixedUpdate, Script }
 
     public struct RaycastHit
     {
@@ -14,15 +14,10 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 1 << 2;
-        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
-
         private static readonly List<RaycastHit> _hits = new List<RaycastHit>();
 
         public static SimulationMode simulationMode { get; set; } = SimulationMode.FixedUpdate;
@@ -36,36 +31,48 @@ namespace UnityEngine
         {
         }
 
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results,
-            float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
+        // Slab test of the ray against every accepted collider box, nearest first.
+        // As in Unity, a collider that already contains the origin is not reported.
+        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance, int layerMask,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            CastAll(origin, direction, maxDistance, layerMask, queryTriggerInteraction);
-            int count = Math.Min(_hits.Count, results.Length);
-            for (int i = 0; i < count; i++)
+            _hits.Clear();
+            float len = direction.magnitude;
+            if (len < 1e-6f) return 0;
+            var d = direction / len;
+            foreach (var c in Object.FindObjectsByType<Collider>())
             {
-                results[i] = _hits[i];
+                if (!Accepts(c, layerMask, queryTriggerInteraction)) continue;
+                c.GetWorldBox(out var min, out var max);
+                float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
+                var normal = Vector3.zero;
+                if (Slab(origin.x, d.x, min.x, max.x, new Vector3(-MathF.Sign(d.x), 0f, 0f), ref tMin, ref tMax, ref normal)
+                    && Slab(origin.y, d.y, min.y, max.y, new Vector3(0f, -MathF.Sign(d.y), 0f), ref tMin, ref tMax, ref normal)
+                    && Slab(origin.z, d.z, min.z, max.z, new Vector3(0f, 0f, -MathF.Sign(d.z)), ref tMin, ref tMax, ref normal)
+                    && !(tMin < 0f || tMin > tMax || tMin > maxDistance))
+                {
+                    _hits.Add(new RaycastHit { point = origin + d * tMin, normal = normal, distance = tMin, collider = c });
+                }
             }
+            _hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+            int count = Math.Min(_hits.Count, results.Length);
+            _hits.CopyTo(0, results, 0, count);
             return count;
         }
 
         public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation,
-            int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            int mask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            var e = RotatedExtents(halfExtents, orientation);
-            var qMin = center - e;
-            var qMax = center + e;
+            Vector3 ax = orientation * new Vector3(halfExtents.x, 0f, 0f), ay = orientation * new Vector3(0f, halfExtents.y, 0f),
+                az = orientation * new Vector3(0f, 0f, halfExtents.z);
+            var e = new Vector3(MathF.Abs(ax.x) + MathF.Abs(ay.x) + MathF.Abs(az.x), MathF.Abs(ax.y) + MathF.Abs(ay.y) + MathF.Abs(az.y),
+                MathF.Abs(ax.z) + MathF.Abs(ay.z) + MathF.Abs(az.z));
+            Vector3 qMin = center - e, qMax = center + e;
             int count = 0;
             foreach (var c in Object.FindObjectsByType<Collider>())
             {
-                if (count >= results.Length)
-                {
-                    break;
-                }
-                if (!Accepts(c, mask, queryTriggerInteraction))
-                {
-                    continue;
-                }
+                if (count >= results.Length) break;
+                if (!Accepts(c, mask, queryTriggerInteraction)) continue;
                 c.GetWorldBox(out var min, out var max);
                 if (qMin.x < max.x && min.x < qMax.x && qMin.y < max.y && min.y < qMax.y && qMin.z < max.z && min.z < qMax.z)
                 {
@@ -75,77 +82,18 @@ namespace UnityEngine
             return count;
         }
 
-        internal static bool Accepts(Collider c, int mask, QueryTriggerInteraction q)
-        {
-            if (c == null || !c.enabled || !c.gameObject.activeInHierarchy || (mask & (1 << c.gameObject.layer)) == 0)
-            {
-                return false;
-            }
-            return !c.isTrigger || q != QueryTriggerInteraction.Ignore; // UseGlobal: Unity's default, triggers are hit
-        }
-
-        private static Vector3 RotatedExtents(Vector3 h, Quaternion q)
-        {
-            var ax = q * new Vector3(h.x, 0f, 0f);
-            var ay = q * new Vector3(0f, h.y, 0f);
-            var az = q * new Vector3(0f, 0f, h.z);
-            return new Vector3(
-                MathF.Abs(ax.x) + MathF.Abs(ay.x) + MathF.Abs(az.x),
-                MathF.Abs(ax.y) + MathF.Abs(ay.y) + MathF.Abs(az.y),
-                MathF.Abs(ax.z) + MathF.Abs(ay.z) + MathF.Abs(az.z));
-        }
-
-        // Slab test of the ray against every accepted collider box, nearest first.
-        // As in Unity, a collider that already contains the origin is not reported.
-        private static void CastAll(Vector3 origin, Vector3 direction, float maxDistance, int mask, QueryTriggerInteraction q)
-        {
-            _hits.Clear();
-            float len = direction.magnitude;
-            if (len < 1e-6f)
-            {
-                return;
-            }
-            var d = direction / len;
-            foreach (var c in Object.FindObjectsByType<Collider>())
-            {
-                if (!Accepts(c, mask, q))
-                {
-                    continue;
-                }
-                c.GetWorldBox(out var min, out var max);
-                float tMin = float.NegativeInfinity;
-                float tMax = float.PositiveInfinity;
-                var normal = Vector3.zero;
-                if (!Slab(origin.x, d.x, min.x, max.x, new Vector3(-MathF.Sign(d.x), 0f, 0f), ref tMin, ref tMax, ref normal)
-                    || !Slab(origin.y, d.y, min.y, max.y, new Vector3(0f, -MathF.Sign(d.y), 0f), ref tMin, ref tMax, ref normal)
-                    || !Slab(origin.z, d.z, min.z, max.z, new Vector3(0f, 0f, -MathF.Sign(d.z)), ref tMin, ref tMax, ref normal)
-                    || tMin < 0f || tMin > tMax || tMin > maxDistance)
-                {
-                    continue;
-                }
-                _hits.Add(new RaycastHit { point = origin + d * tMin, normal = normal, distance = tMin, collider = c });
-            }
-            _hits.Sort((a, b) => a.distance.CompareTo(b.distance));
-        }
+        // UseGlobal: Unity's default, triggers are hit.
+        internal static bool Accepts(Collider c, int mask, QueryTriggerInteraction q) =>
+            c != null && c.enabled && c.gameObject.activeInHierarchy && (mask & (1 << c.gameObject.layer)) != 0
+            && (!c.isTrigger || q != QueryTriggerInteraction.Ignore);
 
         private static bool Slab(float o, float d, float min, float max, Vector3 axisNormal, ref float tMin, ref float tMax,
             ref Vector3 normal)
         {
-            if (MathF.Abs(d) < 1e-8f)
-            {
-                return o >= min && o <= max;
-            }
-            float t1 = (min - o) / d;
-            float t2 = (max - o) / d;
-            if (t1 > t2)
-            {
-                (t1, t2) = (t2, t1);
-            }
-            if (t1 > tMin)
-            {
-                tMin = t1;
-                normal = axisNormal;
-            }
+            if (MathF.Abs(d) < 1e-8f) return o >= min && o <= max;
+            float t1 = (min - o) / d, t2 = (max - o) / d;
+            if (t1 > t2) (t1, t2) = (t2, t1);
+            if (t1 > tMin) (tMin, normal) = (t1, axisNormal);
             tMax = MathF.Min(tMax, t2);
             return true;
         }

@@ -2,46 +2,28 @@
 using System;
 using System.Collections.Generic;
 
-namespace UnityEngine.Rendering
+namespace UnityEngine.Rendering;
+
+public enum ShadowCastingMode { Off, On }
+
+public struct ScriptableRenderContext { }
+
+public abstract class RenderPipelineAsset : ScriptableObject { }
+
+public static class GraphicsSettings
 {
-    public enum ShadowCastingMode
-    {
-        Off,
-        On,
-        TwoSided,
-        ShadowsOnly
-    }
+    public static RenderPipelineAsset defaultRenderPipeline { get; set; }
+    public static RenderPipelineAsset currentRenderPipeline => defaultRenderPipeline;
+}
 
-    public struct ScriptableRenderContext
-    {
-    }
+public static class RenderPipelineManager
+{
+    public static event Action<ScriptableRenderContext, List<Camera>> beginContextRendering;
 
-    public abstract class RenderPipelineAsset : ScriptableObject
-    {
-    }
+    internal static void BeginContextRendering(List<Camera> cameras) => beginContextRendering?.Invoke(new ScriptableRenderContext(), cameras);
+}
 
-    public static class GraphicsSettings
-    {
-        public static RenderPipelineAsset defaultRenderPipeline { get; set; }
-
-        public static RenderPipelineAsset currentRenderPipeline => defaultRenderPipeline;
-    }
-
-    public static class RenderPipelineManager
-    {
-        public static event Action<ScriptableRenderContext, List<Camera>> beginContextRendering;
-
-        internal static void BeginContextRendering(List<Camera> cameras)
-        {
-            beginContextRendering?.Invoke(new ScriptableRenderContext(), cameras);
-        }
-    }
-
-    public class Volume : MonoBehaviour
-    {
-        public bool isGlobal = true;
-        public float priority;
-        public float weight = 1f;
-        public float blendDistance;
-    }
+public class Volume : MonoBehaviour
+{
+    public bool isGlobal = true;
 }

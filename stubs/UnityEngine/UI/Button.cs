@@ -15,16 +15,9 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => Listeners.Add(call);
 
-        public void RemoveListener(UnityAction call) => Listeners.Remove(call);
-
-        public void RemoveAllListeners() => Listeners.Clear();
-
         public void Invoke()
         {
-            foreach (UnityAction call in Listeners.ToArray())
-            {
-                call();
-            }
+            foreach (UnityAction call in Listeners.ToArray()) call();
         }
     }
 }
@@ -40,17 +33,9 @@ namespace UnityEngine.UI
             for (Transform t = transform; t != null; t = t.parent)
             {
                 CanvasGroup group = t.GetComponent<CanvasGroup>();
-                if (group != null && group.enabled)
-                {
-                    if (!group.interactable)
-                    {
-                        return false;
-                    }
-                    if (group.ignoreParentGroups)
-                    {
-                        break;
-                    }
-                }
+                if (group == null || !group.enabled) continue;
+                if (!group.interactable) return false;
+                if (group.ignoreParentGroups) break;
             }
             return interactable;
         }
@@ -59,9 +44,7 @@ namespace UnityEngine.UI
     public class Button : Selectable
     {
         [Serializable]
-        public class ButtonClickedEvent : Events.UnityEvent
-        {
-        }
+        public class ButtonClickedEvent : Events.UnityEvent { }
 
         [SerializeField] private ButtonClickedEvent _onClick = new ButtonClickedEvent();
 

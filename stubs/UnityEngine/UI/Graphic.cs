@@ -1,37 +1,29 @@
-// Stand-in for Unity's UGUI package (not UGUI): graphics hold their color, fill and text as plain values.
+// Stand-in for Unity's UGUI package (not UGUI): graphics hold their fill as plain values; canvas scalers and raycasters hold settings only.
 using System;
 
-namespace UnityEngine.UI
+namespace UnityEngine.UI;
+
+public abstract class Graphic : MonoBehaviour { }
+
+public abstract class MaskableGraphic : Graphic { }
+
+public class Image : MaskableGraphic
 {
-    public abstract class Graphic : MonoBehaviour
+    [SerializeField] private float _fillAmount = 1f;
+
+    public float fillAmount
     {
-        public Color color = new Color(1f, 1f, 1f, 1f);
-        public bool raycastTarget = true;
-    }
-
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
-
-    public class Image : MaskableGraphic
-    {
-        [SerializeField] private float _fillAmount = 1f;
-
-        public float fillAmount
-        {
-            get => _fillAmount;
-            set => _fillAmount = Math.Clamp(value, 0f, 1f);
-        }
-    }
-
-    public class Text : MaskableGraphic
-    {
-        [SerializeField] private string _text = "";
-
-        public virtual string text
-        {
-            get => _text;
-            set => _text = value ?? "";
-        }
+        get => _fillAmount;
+        set => _fillAmount = Math.Clamp(value, 0f, 1f);
     }
 }
+
+public class CanvasScaler : MonoBehaviour
+{
+    public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize }
+
+    public ScaleMode uiScaleMode;
+    public Vector2 referenceResolution = new Vector2(800f, 600f);
+}
+
+public class GraphicRaycaster : MonoBehaviour { }
