@@ -7,9 +7,6 @@ public sealed class ParticleSystem : Component
 {
     private static readonly List<ParticleSystem> _systems = new List<ParticleSystem>();
 
-    // Main module settings as the prefab holds them; this stand-in only emits on demand, so duration and loop go unused.
-    [SerializeField] private float _duration = 5f;
-    [SerializeField] private bool _loop = true;
     [SerializeField] private float _startLifetime = 5f;
     [SerializeField] private int _maxParticles = 1000;
     private readonly List<float> _remainingLifetimes = new List<float>();
