@@ -5,9 +5,6 @@ namespace Code.Infrastructure.UI
 {
     public interface IUIFactory
     {
-        Canvas GameplayCanvas { get; }
-        Canvas Canvas { get; }
-
         UniTask<UIPanel> LoadPanel(UIPanelType panelType, bool gameplayCanvas = false, Transform parent = null);
     }
 }
