@@ -24,13 +24,15 @@ namespace Tests
             Assert.Contains("Switched from BattleState to Testing", output);
             Assert.Contains("BattleInstaller not found", output);
             Assert.Contains("BattleTimelinePanel not found", output);
-            Assert.InRange(Position(output, "Player").z, 1f, 2f);   // motors simulate by themselves again
+            Assert.InRange(Position(output, "Player").z, 3f, 4f);   // motors simulate by themselves again
             Assert.Equal(2, output.Split('\n').Count(l => l == "Switched from Testing to BattleState"));
             Assert.Equal(Details(output, "BattleActionDecisionPanel"), Details(output, "BattleActionDecisionPanel", 1));
         }
 
         // Turns the battle camera down 30 degrees from the player's eyes: it looks at the floor 2.77 m ahead.
-        private static readonly string[] AimDown = { "perform BattleMode/Look 0 -300", "frames 1", "cancel BattleMode/Look", "frames 1" };
+        private static readonly string[] AimDown = Aim("0 -300");
+
+        private static string[] Aim(string look) => new[] { $"perform BattleMode/Look {look}", "frames 1", "cancel BattleMode/Look", "frames 1" };
 
         [Fact]
         public void MovePreviewsInALoopThenWalksToThePointOnTheTimeline()
@@ -43,13 +45,13 @@ namespace Tests
                 "click Wait", "frames 100", "show Player", "show BattleTimelinePanel"
             }).ToArray()));
 
-            Assert.Equal(2.77f, Position(output, "PlayerDecisionMarker").z, 1);
-            Assert.InRange(Position(output, "Player").z, 0.5f, 2.6f);                      // the preview walks
+            Assert.Equal(4.77f, Position(output, "PlayerDecisionMarker").z, 1);
+            Assert.InRange(Position(output, "Player").z, 2.5f, 4.6f);                      // the preview walks
             Assert.Contains("Player(Clone)_SnapshotGhost active=True", output);
-            Assert.Equal(0f, Position(output, "Player", 1).z, 2);                           // restored on confirm
+            Assert.Equal(2f, Position(output, "Player", 1).z, 2);                           // restored on confirm
             Assert.Contains("Entity Player(Clone) is real ready", output);
             Assert.Contains("Player(Clone) is frozen", output);
-            Assert.Equal(2.62f, Position(output, "Player", 2).z, 1);                        // stops 0.15 m short
+            Assert.Equal(4.62f, Position(output, "Player", 2).z, 1);                        // stops 0.15 m short
             Assert.StartsWith("FrameText: Frame ", Details(output, "BattleTimelinePanel")[0]);
         }
 
@@ -68,18 +70,24 @@ namespace Tests
         }
 
         [Fact]
-        public void AttackStuggersTheEnemyItsFootHitsAndKnocksItBack()
+        public void AttackTurnsThePlayerWhereItAimsAndStuggersTheEnemyItsFootHits()
         {
-            var output = Run(Script(new[] { "show Enemy", "click PlayerAttackMMA", "frames 2" }.Concat(AimDown).Concat(new[]
+            var output = Run(Script(new[] { "show Enemy", "click PlayerAttackMMA", "frames 2" }.Concat(Aim("1800 -300")).Concat(new[]
             {
                 "perform BattleMode/Shoot", "frames 1", "perform BattleMode/Battle", "frames 5",
-                "perform BattleMode/BattleConfirm", "frames 5", "click Wait", "frames 20", "show Enemy", "show HitParticles",
-                "frames 60", "show Enemy"
+                "perform BattleMode/BattleConfirm", "frames 5", "click Wait", "frames 80", "show Player", "show Enemy",
+                "click PlayerAttackMMA", "frames 2"       // the enemy still waits: only the player is asked
+            }).Concat(Aim("1800 0")).Concat(new[]
+            {
+                "perform BattleMode/Shoot", "frames 1", "perform BattleMode/Battle", "frames 5",
+                "perform BattleMode/BattleConfirm", "frames 20", "show HitParticles", "frames 60", "show Enemy", "show Player"
             }).ToArray()));
 
+            Assert.Equal(180f, Rotation(output, "Player").y, 1);        // the first kick goes behind
+            Assert.Equal(Position(output, "Enemy"), Position(output, "Enemy", 1));
             Assert.Contains("Задано действие Stugger для Enemy with Code.OfficeGame.BattleMode.Actions.StuggerActionData", output);
-            Assert.Equal(1.2f, Position(output, "Enemy").z, 2);
-            Assert.Equal(3.2f, Position(output, "Enemy", 2).z, 1);      // knocked back 2 m along the player's forward
+            Assert.Equal(0f, Rotation(output, "Player", 1).y, 1);
+            Assert.Equal(5.2f, Position(output, "Enemy", 2).z, 1);      // knocked back 2 m along the player's forward
             Assert.Contains("Entity Enemy is real ready", output);
             Assert.Contains("HitParticles active=True", output);
         }

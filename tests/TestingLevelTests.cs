@@ -10,8 +10,8 @@ namespace Tests
         {
             var output = Run("frames 120", "show Player", "show MainCamera", "show TestingLevelInstaller");
 
-            Assert.Equal(UnityEngine.Vector3.zero, Position(output, "Player"));
-            Assert.Equal(new UnityEngine.Vector3(0, 1.6f, 0), Position(output, "MainCamera"));   // PlayerCameraTarget
+            Assert.Equal(new UnityEngine.Vector3(2, 0, 2), Position(output, "Player"));
+            Assert.Equal(new UnityEngine.Vector3(2, 1.6f, 2), Position(output, "MainCamera"));   // PlayerCameraTarget
             Assert.Contains("TestingLevelInstaller active=True", output);
         }
 
@@ -24,8 +24,8 @@ namespace Tests
                 "show Player", "frames 30", "show Player");
 
             var walked = Position(output, "Player");
-            Assert.InRange(walked.x, 2f, 3f);
-            Assert.InRange(walked.z, -0.01f, 0.01f);
+            Assert.InRange(walked.x, 4f, 5f);
+            Assert.InRange(walked.z, 1.99f, 2.01f);
             Assert.Equal(0f, walked.y, 2);
             Assert.Equal(walked, Position(output, "Player", 1));
         }
