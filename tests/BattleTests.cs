@@ -69,18 +69,21 @@ namespace Tests
             Assert.Equal("FrameText: Frame 120", Details(output, "BattleTimelinePanel", 1)[0]);
         }
 
+        // The player's attack, aimed with the battle camera's look, previewed and confirmed.
+        private static string[] Attack(string look) => new[] { "click PlayerAttackMMA", "frames 2" }.Concat(Aim(look)).Concat(new[]
+        {
+            "perform BattleMode/Shoot", "frames 1", "perform BattleMode/Battle", "frames 5", "perform BattleMode/BattleConfirm"
+        }).ToArray();
+
         [Fact]
         public void AttackTurnsThePlayerWhereItAimsAndStuggersTheEnemyItsFootHits()
         {
-            var output = Run(Script(new[] { "show Enemy", "click PlayerAttackMMA", "frames 2" }.Concat(Aim("1800 -300")).Concat(new[]
+            var output = Run(Script(new[] { "show Enemy" }.Concat(Attack("1800 -300")).Concat(new[]
             {
-                "perform BattleMode/Shoot", "frames 1", "perform BattleMode/Battle", "frames 5",
-                "perform BattleMode/BattleConfirm", "frames 5", "click Wait", "frames 80", "show Player", "show Enemy",
-                "click PlayerAttackMMA", "frames 2"       // the enemy still waits: only the player is asked
-            }).Concat(Aim("1800 0")).Concat(new[]
+                "frames 5", "click Wait", "frames 80", "show Player", "show Enemy"
+            }).Concat(Attack("1800 0")).Concat(new[]      // the enemy still waits: only the player is asked
             {
-                "perform BattleMode/Shoot", "frames 1", "perform BattleMode/Battle", "frames 5",
-                "perform BattleMode/BattleConfirm", "frames 20", "show HitParticles", "frames 60", "show Enemy", "show Player"
+                "frames 20", "show HitParticles", "frames 60", "show Enemy", "show Player"
             }).ToArray()));
 
             Assert.Equal(180f, Rotation(output, "Player").y, 1);        // the first kick goes behind
