@@ -29,7 +29,7 @@ namespace Tests
         }
 
         [Fact]
-        public void HoloCopStepsTheCopyAndReturnsTheOriginalToItsSnapshot()
+        public void HoloCopStepsTheCopyAndReturnsItToTheOriginalsSnapshot()
         {
             EngineLoop.Initialize();
             var origin = Player("Origin", new Vector3(5, 0, 0));
@@ -42,28 +42,31 @@ namespace Tests
             Set(cop, "originMotor", origin.GetComponent<KinematicCharacterMotor>());
             Set(cop, "originAnimator", origin.GetComponentInChildren<Animator>());
             var originMotor = origin.GetComponent<KinematicCharacterMotor>();
+            var copyMotor = copyObject.GetComponent<KinematicCharacterMotor>();
             var steps = new List<float>();
             var cancellation = new CancellationTokenSource();
 
             cop.Simulate((copy, step) =>
             {
                 steps.Add(step);
-                originMotor.SetPosition(originMotor.TransientPosition + Vector3.forward);
+                copyMotor.SetPosition(copyMotor.TransientPosition + Vector3.forward);
                 return steps.Count == 4;
             }, cancellation.Token).Forget();
+            originMotor.SetPosition(new Vector3(5, 0, 9));   // the original goes on after the snapshot
 
             Assert.True(copyObject.activeSelf);
             Frames(3);
             Assert.Equal(new[] { 1f / 60f, 1f / 60f, 1f / 60f }, steps);
-            Assert.Equal(new Vector3(5, 0, 3), originMotor.TransientPosition);
+            Assert.Equal(new Vector3(5, 0, 3), copyMotor.TransientPosition);
             Assert.True(cop.Animator.GetCurrentAnimatorStateInfo(0).normalizedTime > 0f);
             Frames(1);
-            Assert.Equal(new Vector3(5, 0, 0), originMotor.TransientPosition);   // the action answered true
+            Assert.Equal(new Vector3(5, 0, 0), copyMotor.TransientPosition);   // the action answered true
             Frames(2);
             cancellation.Cancel();
             Frames(2);
             Assert.Equal(6, steps.Count);
-            Assert.Equal(new Vector3(5, 0, 0), originMotor.TransientPosition);
+            Assert.Equal(new Vector3(5, 0, 0), copyMotor.TransientPosition);
+            Assert.Equal(new Vector3(5, 0, 9), originMotor.TransientPosition);
             Assert.False(copyObject.activeSelf);
             Object.Destroy(origin);
             Object.Destroy(copyObject);

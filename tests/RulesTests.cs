@@ -16,10 +16,12 @@ namespace Tests
         };
 
         [Fact]
-        public void TheFirstBeatPopsAtOnceAndTheOthersALeadTimeBeforeTheirSample()
+        public void EachBeatPopsALeadTimeBeforeItsSample()
         {
             var next = 0;
-            Assert.True(BeatTimelineUtility.TryPopNextBeat(Beats, 0, 1000, ref next, out var first));
+            Assert.False(BeatTimelineUtility.TryPopNextBeat(Beats, 3999, 1000, ref next, out _));
+            Assert.False(BeatTimelineUtility.TryDefineNextBeat(3999, Beats, 1000, ref next));
+            Assert.True(BeatTimelineUtility.TryPopNextBeat(Beats, 4000, 1000, ref next, out var first));
             Assert.Equal(5000, first.sampleIndex);
             Assert.False(BeatTimelineUtility.TryPopNextBeat(Beats, 6999, 1000, ref next, out _));
             Assert.True(BeatTimelineUtility.TryPopNextBeat(Beats, 7000, 1000, ref next, out var second));

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using Alchemy.Serialization;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine;
@@ -53,11 +54,16 @@ internal static class Cloner
         return go;
     }
 
+    // As in Unity, a game's dictionary is not serialized, unless Alchemy serializes it.
     internal static bool IsSerialized(FieldInfo f)
     {
+        if (f.IsDefined(typeof(AlchemySerializeFieldAttribute)) && f.DeclaringType.IsDefined(typeof(AlchemySerializeAttribute)))
+            return !f.IsStatic && !f.IsInitOnly;
         return !f.IsStatic && !f.IsInitOnly && !f.IsLiteral && !f.IsDefined(typeof(NonSerializedAttribute))
             && (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
-            && !typeof(Delegate).IsAssignableFrom(f.FieldType);
+            && !typeof(Delegate).IsAssignableFrom(f.FieldType)
+            && !(f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(Dictionary<,>)
+                && f.DeclaringType.Assembly != typeof(Cloner).Assembly);
     }
 
     private static void CopyFields(object source, object target, Dictionary<Object, Object> map)

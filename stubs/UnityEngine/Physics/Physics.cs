@@ -60,6 +60,15 @@ namespace UnityEngine
             return count;
         }
 
+        // The nearest hit.
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            var results = new RaycastHit[1];
+            bool hit = RaycastNonAlloc(origin, direction, results, maxDistance, layerMask) > 0;
+            hitInfo = results[0];
+            return hit;
+        }
+
         public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation,
             int mask, QueryTriggerInteraction queryTriggerInteraction)
         {

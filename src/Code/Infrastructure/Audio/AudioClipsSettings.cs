@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Alchemy.Serialization;
 using Code.Infrastructure.Generators;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -7,9 +9,11 @@ namespace Code.Infrastructure.Audio
 {
     [Config("Configs/Audio/AudioClips")]
     [CreateAssetMenu(menuName = "Configs/Audio/AudioClips", fileName = "AudioClipsSettings")]
-    public class AudioClipsSettings : ScriptableObject
+    [AlchemySerialize]
+    public partial class AudioClipsSettings : ScriptableObject
     {
         public AudioPartition partition;
+        [AlchemySerializeField, NonSerialized]
         public Dictionary<int, AssetReference> clips;
     }
 }

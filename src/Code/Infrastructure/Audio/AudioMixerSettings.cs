@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Alchemy.Serialization;
 using Code.Infrastructure.Generators;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -7,9 +9,11 @@ namespace Code.Infrastructure.Audio
 {
     [Config("Configs/Audio/AudioMixer")]
     [CreateAssetMenu(menuName = "Configs/Audio/AudioMixer", fileName = "AudioMixerSettings")]
-    public class AudioMixerSettings : ScriptableObject
+    [AlchemySerialize]
+    public partial class AudioMixerSettings : ScriptableObject
     {
         public AudioMixer mixer;
+        [AlchemySerializeField, NonSerialized]
         public Dictionary<AudioGroupType, string> volumeParameters;
     }
 }

@@ -107,6 +107,8 @@ namespace Code.Infrastructure.Audio
             CancellationTokenSource cancellationTokenSource)
         {
             cancellationTokenSource ??= new CancellationTokenSource();
+            if (_repeatedSounds.TryGetValue((groupPartition, id), out var playing) && playing != cancellationTokenSource)
+                cancellationTokenSource.Token.Register(playing.Cancel);
             _repeatedSounds[(groupPartition, id)] = cancellationTokenSource;
             return cancellationTokenSource;
         }

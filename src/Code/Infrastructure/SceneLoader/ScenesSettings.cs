@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Alchemy.Serialization;
 using Code.Infrastructure.Generators;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -7,8 +9,10 @@ namespace Code.Infrastructure.SceneLoader
 {
     [Config("Configs/Scenes")]
     [CreateAssetMenu(fileName = nameof(ScenesSettings), menuName = "Configs/Scenes")]
-    public class ScenesSettings : ScriptableObject
+    [AlchemySerialize]
+    public partial class ScenesSettings : ScriptableObject
     {
+        [AlchemySerializeField, NonSerialized]
         public Dictionary<SceneId, AssetReference> Scenes;
     }
 }

@@ -46,7 +46,7 @@ namespace Code.OfficeGame.BattleMode.Actions.HoloCopy
             animator.transform.localPosition = Vector3.zero;
             animator.transform.localRotation = Quaternion.identity;
 
-            originMotor.SetPositionAndRotation(_initialMotorPosition, _initialMotorRotation);
+            motor.SetPositionAndRotation(_initialMotorPosition, _initialMotorRotation);
             Physics.SyncTransforms();
         }
 

@@ -297,7 +297,7 @@ namespace Code.OfficeGame.BattleMode.Timeline
                 _timelinePanel.SetPreviousActionText(entityResultSnapshot.ActionType.ToString());
             }
             
-            while (decidedActionType == BattleActionType.None || ctx.IsCancellationRequested)
+            while (decidedActionType == BattleActionType.None && !ctx.IsCancellationRequested)
             {
                 Cursor.lockState = CursorLockMode.Confined;
                 ((CameraBattleModeState)_cameraStateMachine.CurrentBaseState).battleDeciding = true;
@@ -311,7 +311,7 @@ namespace Code.OfficeGame.BattleMode.Timeline
             
                 _battleActionDeciders[deciderType].MountDecider(entity);
 
-                var previewCancellationToken = new CancellationTokenSource();
+                var previewCancellationToken = CancellationTokenSource.CreateLinkedTokenSource(ctx);
                 while (!ctx.IsCancellationRequested)
                 {
                     Cursor.lockState = CursorLockMode.Locked;
@@ -332,7 +332,7 @@ namespace Code.OfficeGame.BattleMode.Timeline
                     {
                         _actionDecisionResults[entityId] = decisionResult;
                         _battleActionDatas[entityId] = actionData;
-                        previewCancellationToken = new CancellationTokenSource();
+                        previewCancellationToken = CancellationTokenSource.CreateLinkedTokenSource(ctx);
                         await _preview.WaitAsync(previewCancellationToken.Token);
                         PreviewBattleLoopAsync(entityId, _entities, previewCancellationToken.Token).Forget();
                     }

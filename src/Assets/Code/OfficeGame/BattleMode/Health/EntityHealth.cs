@@ -1,11 +1,14 @@
+using System;
 using System.Collections.Generic;
+using Alchemy.Serialization;
 using Code.OfficeGame.BattleMode.HitBoxes;
 using R3;
 using UnityEngine;
 
 namespace Code.OfficeGame.BattleMode.Health
 {
-    public class EntityHealth : MonoBehaviour
+    [AlchemySerialize]
+    public partial class EntityHealth : MonoBehaviour
     {
         [SerializeField]
         private int maxHealth;
@@ -19,6 +22,7 @@ namespace Code.OfficeGame.BattleMode.Health
         public ReadOnlyReactiveProperty<int> MaxHealth => _maxHealth;
         public ReadOnlyReactiveProperty<int> CurrentHealth => _currentHealth;
 
+        [AlchemySerializeField, NonSerialized]
         public Dictionary<HitBoxPartType, int> hitBoxPartModifier = new();
 
         private void Awake()

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
+using Alchemy.Serialization;
 using UnityEngine;
 
 namespace Code.OfficeGame.BattleMode.HitBoxes
 {
-    public class EntityHitBoxes : MonoBehaviour
+    [AlchemySerialize]
+    public partial class EntityHitBoxes : MonoBehaviour
     {
-        [SerializeField]
+        [AlchemySerializeField, NonSerialized]
         private Dictionary<HitBoxPartType, BoxCollider> bodyParts;
 
         private LayerMask _hitBoxLayerMask;

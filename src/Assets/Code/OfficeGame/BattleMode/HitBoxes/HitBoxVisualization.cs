@@ -72,6 +72,7 @@ namespace Code.OfficeGame.BattleMode.HitBoxes
             else
             {
                 Debug.LogError("[HitboxDrawer] Не найден шейдер 'Custom/HitboxVisualizer'!");
+                _initialized = true;
                 return;
             }
             

@@ -60,7 +60,6 @@ namespace Code.OfficeGame.BattleMode.Actions.Attacks
                 attackBattleActionData.CurrentFrame <= _attackData.HitboxEndFrame)
             {
                 entity.EntityHitBoxes.CheckHitsForCurrentFrame(OnEnemyHit, _attackData.AttackingBodyPart);
-                entity.EntityHitBoxes.CheckHitsForCurrentFrame(OnEnemyHit, HitBoxPartType.RAnkle);
             }
 
             if (attackBattleActionData.CurrentFrame < attackBattleActionData.TotalFrames) return;

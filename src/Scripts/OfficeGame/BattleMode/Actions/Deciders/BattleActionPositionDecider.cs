@@ -124,8 +124,8 @@ namespace Code.OfficeGame.BattleMode.Actions.Deciders
         {
             var cameraTransform = _cameraStateMachine.Camera.transform;
             var ray = new Ray(cameraTransform.position, cameraTransform.forward);
-            int hitCount = Physics.RaycastNonAlloc(ray.origin, ray.direction, _hitBuffer, float.PositiveInfinity,
-                _navMeshMask);
+            int hitCount = Physics.Raycast(ray.origin, ray.direction, out _hitBuffer[0], float.PositiveInfinity,
+                _navMeshMask) ? 1 : 0;
 
             if (hitCount == 0) return;
 

@@ -101,7 +101,7 @@ namespace Code.Infrastructure.UI
                 Addressables.Release(_canvasSettingsHandle);
 
             if (_gameplayCanvas)
-                Addressables.ReleaseInstance(_gameplayCanvas);
+                Object.Destroy(_gameplayCanvas);
         }
     }
 }

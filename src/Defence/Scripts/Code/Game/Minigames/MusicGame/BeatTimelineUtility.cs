@@ -22,7 +22,7 @@ namespace Code.Game.Minigames.MusicGame
             out BeatNode beat)
         {
             if (beatMap != null && nextBeatIndex < beatMap.Length &&
-                (nextBeatIndex == 0 || currentSample >= beatMap[nextBeatIndex].sampleIndex - leadTimeSamples))
+                currentSample >= beatMap[nextBeatIndex].sampleIndex - leadTimeSamples)
             {
                 beat = beatMap[nextBeatIndex];
                 nextBeatIndex++;
@@ -41,7 +41,7 @@ namespace Code.Game.Minigames.MusicGame
             int leadTimeSamples, ref int nextBeatIndex)
         {
             if (beatMap != null && nextBeatIndex < beatMap.Length &&
-                (nextBeatIndex == 0 || currentSample >= beatMap[nextBeatIndex].sampleIndex - leadTimeSamples))
+                currentSample >= beatMap[nextBeatIndex].sampleIndex - leadTimeSamples)
             {
                 nextBeatIndex++;
                 return true;

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Alchemy.Serialization;
 using Code.Infrastructure.Generators;
 using UnityEngine;
 
@@ -6,9 +8,10 @@ namespace Code.Game.Minigames.MusicGame
 {
     [Config("Configs/Music Minigame Config")]
     [CreateAssetMenu(fileName = "MusicMinigameConfig", menuName = "Configs/Music Minigame Config")]
-    public class MusicMinigameConfig : ScriptableObject
+    [AlchemySerialize]
+    public partial class MusicMinigameConfig : ScriptableObject
     {
-        [SerializeField]
+        [AlchemySerializeField, NonSerialized]
         public Dictionary<BeatType, Transform> beatPrefabs;
     }
 }

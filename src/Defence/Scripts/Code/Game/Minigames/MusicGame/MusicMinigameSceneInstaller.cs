@@ -32,7 +32,7 @@ namespace Code.Game.Minigames.MusicGame
 
         public void OnDestroy()
         {
-            _sceneContainerManager.ScenesContainers.Remove(SceneId.MusicMinigame);
+            _sceneContainerManager?.ScenesContainers.Remove(SceneId.MusicMinigame);
         }
     }
 }

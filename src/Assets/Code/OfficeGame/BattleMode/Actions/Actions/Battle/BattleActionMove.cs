@@ -96,11 +96,11 @@ namespace Code.OfficeGame.BattleMode.Actions
 
             if (success && computedPath.status == NavMeshPathStatus.PathComplete && computedPath.corners.Length > 1)
             {
-                computedPath.corners[0] = startPosition;
                 var arr = computedPath.corners;
+                arr[0] = startPosition;
                 arr[arr.Length - 1] = navEnd;
 
-                data.Corners           = computedPath.corners;
+                data.Corners           = arr;
                 data.CurrentCornerIndex = 1;
                 data.TotalFrames       = CalculatePathFrames(data.Corners, entity.MovementController);
             }
