@@ -56,6 +56,20 @@ namespace Tests
         }
 
         [Fact]
+        public void LeavingDuringAPreviewStopsItAndGivesTheControlsBack()
+        {
+            var output = Run(Script(new[] { "click Move", "frames 2" }.Concat(AimDown).Concat(new[]
+            {
+                "perform BattleMode/Shoot", "frames 1", "perform BattleMode/Battle", "frames 20",
+                "perform Debug/ToggleBattleMode", "frames 30", "show Player(Clone)_SnapshotGhost",
+                "perform OpenMovement/Movement 0 1", "frames 30", "show Player"
+            }).ToArray()));
+
+            Assert.Contains("Player(Clone)_SnapshotGhost active=False", output);
+            Assert.InRange(Position(output, "Player").z, 3f, 4f);
+        }
+
+        [Fact]
         public void WaitEndsAfterOneHundredTwentyTicksAndChoosingNoneAsksAgain()
         {
             var output = Run(Script("click Wait", "frames 5", "click None", "frames 5", "show BattleActionDecisionPanel",
@@ -88,7 +102,7 @@ namespace Tests
 
             Assert.Equal(180f, Rotation(output, "Player").y, 1);        // the first kick goes behind
             Assert.Equal(Position(output, "Enemy"), Position(output, "Enemy", 1));
-            Assert.Contains("Задано действие Stugger для Enemy with Code.OfficeGame.BattleMode.Actions.StuggerActionData", output);
+            Assert.Single(output.Split('\n'), "Задано действие Stugger для Enemy with Code.OfficeGame.BattleMode.Actions.StuggerActionData");
             Assert.Equal(0f, Rotation(output, "Player", 1).y, 1);
             Assert.Equal(5.2f, Position(output, "Enemy", 2).z, 1);      // knocked back 2 m along the player's forward
             Assert.Contains("Entity Enemy is real ready", output);

@@ -117,12 +117,14 @@ namespace Tests
             var parent = new GameObject("Speaker").transform;
             audio.PlayRepeatedly(AudioPartition.SFX, 0, AudioGroupType.Music, parent).Forget();
             var music = PlayingSource();
+            audio.PlayRepeatedly(AudioPartition.SFX, 0, AudioGroupType.Music, Vector3.zero).Forget();   // the same sound again
             Frames(90);
             Assert.True(music.isPlaying);
             Assert.Same(parent, music.transform.parent);
             audio.CancelMusic(AudioPartition.SFX, 0);
             Frames(2);
             Assert.False(music.gameObject.activeSelf);
+            Assert.Empty(Object.FindObjectsByType<AudioSource>().Where(s => s.isPlaying && s.name.StartsWith("AudioSource")));
 
             var called = false;
             audio.ChangeGroupVolume(AudioGroupType.Music, -20f, 0.5f, () => called = true).Forget();
