@@ -134,6 +134,7 @@ public static class Time
     public static float unscaledDeltaTime => Step;
     public static float deltaTime => Step;
     public static float fixedDeltaTime => Step;
+    public static float fixedUnscaledDeltaTime => Step;
     public static float unscaledTime { get; private set; }
     public static int frameCount { get; private set; }
 

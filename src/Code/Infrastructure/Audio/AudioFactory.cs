@@ -49,7 +49,9 @@ namespace Code.Infrastructure.Audio
                 references.Add(id, new AudioReference(handle));
             }
 
-            ReferenceDictionary[groupPartition] = references;
+            if (!ReferenceDictionary.TryAdd(groupPartition, references))
+                foreach (var reference in references.Values)
+                    Addressables.Release(reference.Handle);
         }
 
         public void UnloadAudioClips(AudioPartition groupPartition)

@@ -48,6 +48,8 @@ namespace Code.Infrastructure.Particles
                 var handle = Addressables.LoadAssetAsync<GameObject>(particles[id]);
                 handles.Add(handle);
                 await handle;
+                if (_loadedHandles.GetValueOrDefault(partition) != handles)
+                    return;
                 _poolManager.CreatePool(new ParticlePartitionIDPair(partition, id), handle.Result.GetComponent<ParticleSystem>());
             }
         }

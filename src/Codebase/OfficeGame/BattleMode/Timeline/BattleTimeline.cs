@@ -89,7 +89,7 @@ namespace Code.OfficeGame.BattleMode.Timeline
             {
                 await UniTask.Yield(PlayerLoopTiming.FixedUpdate, ctx);
 
-                accumulator += Mathf.Min(Time.unscaledDeltaTime, 0.1f);
+                accumulator += Mathf.Min(Time.fixedUnscaledDeltaTime, 0.1f);
                 while (accumulator >= TickDelta)
                 {
                     accumulator -= TickDelta;
@@ -181,7 +181,7 @@ namespace Code.OfficeGame.BattleMode.Timeline
                 if (isCanceled)
                     break;
 
-                accumulator += Mathf.Min(Time.unscaledDeltaTime, 0.1f);
+                accumulator += Mathf.Min(Time.fixedUnscaledDeltaTime, 0.1f);
                 
                 while (accumulator >= TickDelta && counter > 0 && !ctx.IsCancellationRequested)
                 {
@@ -216,7 +216,7 @@ namespace Code.OfficeGame.BattleMode.Timeline
                 if (isCanceled)
                     break;
 
-                accumulator += Mathf.Min(Time.unscaledDeltaTime, 0.1f);
+                accumulator += Mathf.Min(Time.fixedUnscaledDeltaTime, 0.1f);
                 
                 while (accumulator >= TickDelta && !ctx.IsCancellationRequested)
                 {
