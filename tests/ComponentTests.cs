@@ -94,8 +94,10 @@ namespace Tests
             Object.Destroy(entity);
         }
 
-        private static AudioSource PlayingSource() =>
-            Object.FindObjectsByType<AudioSource>().Single(s => s.isPlaying && s.name.StartsWith("AudioSource"));
+        private static IEnumerable<AudioSource> PlayingSources() =>
+            Object.FindObjectsByType<AudioSource>().Where(s => s.isPlaying && s.name.StartsWith("AudioSource"));
+
+        private static AudioSource PlayingSource() => PlayingSources().Single();
 
         [Fact]
         public void AudioServicePlaysPooledSourcesOnTheGroupAndMovesMixerParameters()
@@ -124,7 +126,7 @@ namespace Tests
             audio.CancelMusic(AudioPartition.SFX, 0);
             Frames(2);
             Assert.False(music.gameObject.activeSelf);
-            Assert.Empty(Object.FindObjectsByType<AudioSource>().Where(s => s.isPlaying && s.name.StartsWith("AudioSource")));
+            Assert.Empty(PlayingSources());
 
             var called = false;
             audio.ChangeGroupVolume(AudioGroupType.Music, -20f, 0.5f, () => called = true).Forget();

@@ -3,7 +3,6 @@ using Code.Game.Entities;
 using Code.Infrastructure.Particles;
 using Code.Infrastructure.Utils;
 using Code.OfficeGame.BattleMode.Actions.Deciders;
-using Code.OfficeGame.BattleMode.HitBoxes;
 using UnityEngine;
 
 namespace Code.OfficeGame.BattleMode.Actions.Attacks
