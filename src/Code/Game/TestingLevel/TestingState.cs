@@ -34,8 +34,8 @@ namespace Code.Game.TestingLevel
         {
             Cursor.lockState = CursorLockMode.Locked;
             Context.InputService.EnableMap(ActionMappings.Debug);
-            Context.InputService.BindActionPerformed(0, 0, ToggleBattleMode);
-            Context.InputService.BindActionPerformed(0, 1, ToggleMinigames);
+            Context.InputService.BindActionPerformed(ActionMappings.Debug, 0, ToggleBattleMode);
+            Context.InputService.BindActionPerformed(ActionMappings.Debug, 1, ToggleMinigames);
             Context.InputService.EnableMap(ActionMappings.OpenMovement);
             Context.InputService.EnableMap(ActionMappings.UI);
 
@@ -104,8 +104,8 @@ namespace Code.Game.TestingLevel
         public override async UniTask ExitState()
         {
             Context.InputService.DisableMap(ActionMappings.Debug);
-            Context.InputService.UnbindActionPerformed(0, 0, ToggleBattleMode);
-            Context.InputService.UnbindActionPerformed(0, 1, ToggleMinigames);
+            Context.InputService.UnbindActionPerformed(ActionMappings.Debug, 0, ToggleBattleMode);
+            Context.InputService.UnbindActionPerformed(ActionMappings.Debug, 1, ToggleMinigames);
             Context.InputService.DisableMap(ActionMappings.OpenMovement);
 
             if (Context.StateMachine.NextState is AppStates.BattleState or AppStates.MusicMinigame)

@@ -23,8 +23,8 @@ namespace Code.Game.Cleaning.Player
 
             _inputService = inputService;
             
-            _inputService.BindActionPerformed(ActionMaps.Gameplay, GameplayInputKeys.Movement, MovementPerformed);
-            _inputService.BindActionCancelled(ActionMaps.Gameplay, GameplayInputKeys.Movement, MovementCancelled);
+            _inputService.BindActionPerformed(ActionMappings.OpenMovement, GameplayInputKeys.Movement, MovementPerformed);
+            _inputService.BindActionCancelled(ActionMappings.OpenMovement, GameplayInputKeys.Movement, MovementCancelled);
         }
         
         private void MovementCancelled(InputAction.CallbackContext obj) => _movementInput = Vector2.zero;
@@ -47,8 +47,8 @@ namespace Code.Game.Cleaning.Player
 
         private void OnDestroy()
         {
-            _inputService.UnbindActionPerformed(ActionMaps.Gameplay, GameplayInputKeys.Movement, MovementPerformed);
-            _inputService.UnbindActionCancelled(ActionMaps.Gameplay, GameplayInputKeys.Movement, MovementCancelled);
+            _inputService.UnbindActionPerformed(ActionMappings.OpenMovement, GameplayInputKeys.Movement, MovementPerformed);
+            _inputService.UnbindActionCancelled(ActionMappings.OpenMovement, GameplayInputKeys.Movement, MovementCancelled);
         }
     }
 }

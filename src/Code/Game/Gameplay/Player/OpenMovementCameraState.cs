@@ -41,16 +41,16 @@ namespace Code.Game.Gameplay.Player
 
         public override UniTask EnterState()
         {
-            Context.InputService.BindActionPerformed(ActionMaps.Gameplay, GameplayInputKeys.Look, LookPerformed);
-            Context.InputService.BindActionCancelled(ActionMaps.Gameplay, GameplayInputKeys.Look, LookCancelled);
+            Context.InputService.BindActionPerformed(ActionMappings.OpenMovement, GameplayInputKeys.Look, LookPerformed);
+            Context.InputService.BindActionCancelled(ActionMappings.OpenMovement, GameplayInputKeys.Look, LookCancelled);
             
             return UniTask.CompletedTask;
         }
 
         public override UniTask ExitState()
         {
-            Context.InputService.UnbindActionPerformed(ActionMaps.Gameplay, GameplayInputKeys.Look, LookPerformed);
-            Context.InputService.UnbindActionCancelled(ActionMaps.Gameplay, GameplayInputKeys.Look, LookCancelled);
+            Context.InputService.UnbindActionPerformed(ActionMappings.OpenMovement, GameplayInputKeys.Look, LookPerformed);
+            Context.InputService.UnbindActionCancelled(ActionMappings.OpenMovement, GameplayInputKeys.Look, LookCancelled);
             return UniTask.CompletedTask;
         }
 

@@ -80,15 +80,15 @@ namespace Code.Game.Minigames.MusicGame
             _nextBeatIndex = 0;
             _currentPlayerHealth = maxPlayerHealth;
             
-            _inputService.BindActionPerformed(InputContext.MusicMinigame, InputActionId.AttackingHitLeft, AttackingHitLeft);
-            _inputService.BindActionPerformed(InputContext.MusicMinigame, InputActionId.AttackingHitUp, AttackingHitUp);
-            _inputService.BindActionPerformed(InputContext.MusicMinigame, InputActionId.AttackingHitDown, AttackingHitDown);
-            _inputService.BindActionPerformed(InputContext.MusicMinigame, InputActionId.AttackingHitRight, AttackingHitRight);
+            _inputService.BindActionPerformed(ActionMappings.MusicMinigame, InputActionId.AttackingHitLeft, AttackingHitLeft);
+            _inputService.BindActionPerformed(ActionMappings.MusicMinigame, InputActionId.AttackingHitUp, AttackingHitUp);
+            _inputService.BindActionPerformed(ActionMappings.MusicMinigame, InputActionId.AttackingHitDown, AttackingHitDown);
+            _inputService.BindActionPerformed(ActionMappings.MusicMinigame, InputActionId.AttackingHitRight, AttackingHitRight);
             
-            _inputService.BindActionPerformed(InputContext.MusicMinigame, InputActionId.DefendingHitLeft, DefendingHitLeft);
-            _inputService.BindActionPerformed(InputContext.MusicMinigame, InputActionId.DefendingHitUp, DefendingHitUp);
-            _inputService.BindActionPerformed(InputContext.MusicMinigame, InputActionId.DefendingHitDown, DefendingHitDown);
-            _inputService.BindActionPerformed(InputContext.MusicMinigame, InputActionId.DefendingHitRight, DefendingHitRight);
+            _inputService.BindActionPerformed(ActionMappings.MusicMinigame, InputActionId.DefendingHitLeft, DefendingHitLeft);
+            _inputService.BindActionPerformed(ActionMappings.MusicMinigame, InputActionId.DefendingHitUp, DefendingHitUp);
+            _inputService.BindActionPerformed(ActionMappings.MusicMinigame, InputActionId.DefendingHitDown, DefendingHitDown);
+            _inputService.BindActionPerformed(ActionMappings.MusicMinigame, InputActionId.DefendingHitRight, DefendingHitRight);
 
             _isMounted = true;
         }
@@ -105,15 +105,15 @@ namespace Code.Game.Minigames.MusicGame
             _currentEnemyHealth = 0;
             _nextBeatIndex = 0;
             
-            _inputService.UnbindActionPerformed(InputContext.MusicMinigame, InputActionId.AttackingHitLeft, AttackingHitLeft);
-            _inputService.UnbindActionPerformed(InputContext.MusicMinigame, InputActionId.AttackingHitUp, AttackingHitUp);
-            _inputService.UnbindActionPerformed(InputContext.MusicMinigame, InputActionId.AttackingHitDown, AttackingHitDown);
-            _inputService.UnbindActionPerformed(InputContext.MusicMinigame, InputActionId.AttackingHitRight, AttackingHitRight);
+            _inputService.UnbindActionPerformed(ActionMappings.MusicMinigame, InputActionId.AttackingHitLeft, AttackingHitLeft);
+            _inputService.UnbindActionPerformed(ActionMappings.MusicMinigame, InputActionId.AttackingHitUp, AttackingHitUp);
+            _inputService.UnbindActionPerformed(ActionMappings.MusicMinigame, InputActionId.AttackingHitDown, AttackingHitDown);
+            _inputService.UnbindActionPerformed(ActionMappings.MusicMinigame, InputActionId.AttackingHitRight, AttackingHitRight);
             
-            _inputService.UnbindActionPerformed(InputContext.MusicMinigame, InputActionId.DefendingHitLeft, DefendingHitLeft);
-            _inputService.UnbindActionPerformed(InputContext.MusicMinigame, InputActionId.DefendingHitUp, DefendingHitUp);
-            _inputService.UnbindActionPerformed(InputContext.MusicMinigame, InputActionId.DefendingHitDown, DefendingHitDown);
-            _inputService.UnbindActionPerformed(InputContext.MusicMinigame, InputActionId.DefendingHitRight, DefendingHitRight);
+            _inputService.UnbindActionPerformed(ActionMappings.MusicMinigame, InputActionId.DefendingHitLeft, DefendingHitLeft);
+            _inputService.UnbindActionPerformed(ActionMappings.MusicMinigame, InputActionId.DefendingHitUp, DefendingHitUp);
+            _inputService.UnbindActionPerformed(ActionMappings.MusicMinigame, InputActionId.DefendingHitDown, DefendingHitDown);
+            _inputService.UnbindActionPerformed(ActionMappings.MusicMinigame, InputActionId.DefendingHitRight, DefendingHitRight);
             
             _isMounted = false;
         }

@@ -26,7 +26,7 @@ namespace Code.Game.Minigames.MusicGame
             Context.InputService.EnableMap(ActionMappings.MusicMinigame);
             Context.InputService.EnableMap(ActionMappings.Debug);
 
-            Context.InputService.BindActionPerformed(0, 1, ToggleMinigames);
+            Context.InputService.BindActionPerformed(ActionMappings.Debug, 1, ToggleMinigames);
             
             var waitForContainer = Context.SceneContainerManager.ScenesContainers
                 .ObserveDictionaryAdd().Where(x => x.Key == SceneId.MusicMinigame).Take(1).WaitAsync().AsUniTask();
@@ -69,7 +69,7 @@ namespace Code.Game.Minigames.MusicGame
         public override async UniTask ExitState()
         {
             Context.InputService.DisableMap(ActionMappings.Debug);
-            Context.InputService.UnbindActionPerformed(0, 1, ToggleMinigames);
+            Context.InputService.UnbindActionPerformed(ActionMappings.Debug, 1, ToggleMinigames);
             Context.InputService.DisableMap(ActionMappings.MusicMinigame);
             
             await Context.SceneLoader.UnloadSceneAsync(SceneId.MusicMinigame);

@@ -34,15 +34,15 @@ namespace Code.Game.OfficeGame.BattleMode
             var euler = Context.cameraLoadedData.Camera.transform.eulerAngles;
             _rotation = new Vector2(euler.y, Mathf.DeltaAngle(0f, euler.x));
 
-            Context.InputService.BindActionPerformed(ControllerState.Gameplay, GameComponent.Look, LookPerformed);
-            Context.InputService.BindActionCancelled(ControllerState.Gameplay, GameComponent.Look, LookCancelled);
+            Context.InputService.BindActionPerformed(ActionMappings.BattleMode, GameComponent.Look, LookPerformed);
+            Context.InputService.BindActionCancelled(ActionMappings.BattleMode, GameComponent.Look, LookCancelled);
             return UniTask.CompletedTask;
         }
 
         public override UniTask ExitState()
         {
-            Context.InputService.UnbindActionPerformed(ControllerState.Gameplay, GameComponent.Look, LookPerformed);
-            Context.InputService.UnbindActionCancelled(ControllerState.Gameplay, GameComponent.Look, LookCancelled);
+            Context.InputService.UnbindActionPerformed(ActionMappings.BattleMode, GameComponent.Look, LookPerformed);
+            Context.InputService.UnbindActionCancelled(ActionMappings.BattleMode, GameComponent.Look, LookCancelled);
             _mouseDelta = Vector2.zero;
             battleDeciding = false;
             return UniTask.CompletedTask;

@@ -18,7 +18,6 @@ using System.Linq;
 using System.Threading;
 using Code.Infrastructure;
 using Code.Infrastructure.Camera;
-using Code.Infrastructure.Input.Events;
 using Code.Infrastructure.Particles;
 using Code.Infrastructure.SceneLoader;
 using Code.Infrastructure.UI;
@@ -46,7 +45,7 @@ namespace Code.Game.OfficeGame.GameStates
         public override async UniTask EnterState()
         {
             Context.InputService.EnableMap(ActionMappings.Debug);
-            Context.InputService.BindActionPerformed(KeyCode.None, PressType.Down, ToggleBattleMode);
+            Context.InputService.BindActionPerformed(ActionMappings.Debug, 0, ToggleBattleMode);
             Context.InputService.EnableMap(ActionMappings.BattleMode);
 
             List<EntityProperties> entities = Object.FindObjectsByType<EntityProperties>().ToList();
@@ -177,7 +176,7 @@ namespace Code.Game.OfficeGame.GameStates
             }
             
             Context.InputService.DisableMap(ActionMappings.Debug);
-            Context.InputService.UnbindActionPerformed(KeyCode.None, PressType.Down, ToggleBattleMode);
+            Context.InputService.UnbindActionPerformed(ActionMappings.Debug, 0, ToggleBattleMode);
             Context.InputService.DisableMap(ActionMappings.BattleMode);
         }
     }

@@ -67,14 +67,14 @@ namespace Code.OfficeGame.BattleMode.Actions.Deciders
             _markerManager.ReleaseMarkerInstance(_playerDecisionMarker);
             _markerManager.ReleaseMarkerInstance(_playerLockedDecisionMarker);
             
-            _inputService.UnbindActionPerformed(ControllerState.Gameplay, GameComponent.BattleCamera,
+            _inputService.UnbindActionPerformed(ActionMappings.BattleMode, GameComponent.BattleCamera,
                 ActivateRotationChange);
-            _inputService.UnbindActionCancelled(ControllerState.Gameplay, GameComponent.BattleCamera,
+            _inputService.UnbindActionCancelled(ActionMappings.BattleMode, GameComponent.BattleCamera,
                 DeactivateRotationChange);
-            _inputService.UnbindActionPerformed(ControllerState.Gameplay, GameComponent.Battle, SelectPosition);
-            _inputService.UnbindActionPerformed(ControllerState.Gameplay, GameComponent.BattleConfirm, ConfirmPosition);
-            _inputService.UnbindActionPerformed(ControllerState.Gameplay, GameComponent.Generic, CancelPosition);
-            _inputService.UnbindActionPerformed(ControllerState.Gameplay, GameComponent.Shoot, MarkPosition);
+            _inputService.UnbindActionPerformed(ActionMappings.BattleMode, GameComponent.Battle, SelectPosition);
+            _inputService.UnbindActionPerformed(ActionMappings.BattleMode, GameComponent.BattleConfirm, ConfirmPosition);
+            _inputService.UnbindActionPerformed(ActionMappings.BattleMode, GameComponent.Generic, CancelPosition);
+            _inputService.UnbindActionPerformed(ActionMappings.BattleMode, GameComponent.Shoot, MarkPosition);
             IsMounted = false;
         }
 
@@ -91,14 +91,14 @@ namespace Code.OfficeGame.BattleMode.Actions.Deciders
         public override void MountDecider(EntityProperties entityProperties)
         {
             if (IsMounted) return;
-            _inputService.BindActionPerformed(ControllerState.Gameplay, GameComponent.BattleCamera,
+            _inputService.BindActionPerformed(ActionMappings.BattleMode, GameComponent.BattleCamera,
                 ActivateRotationChange);
-            _inputService.BindActionCancelled(ControllerState.Gameplay, GameComponent.BattleCamera,
+            _inputService.BindActionCancelled(ActionMappings.BattleMode, GameComponent.BattleCamera,
                 DeactivateRotationChange);
-            _inputService.BindActionPerformed(ControllerState.Gameplay, GameComponent.Battle, SelectPosition);
-            _inputService.BindActionPerformed(ControllerState.Gameplay, GameComponent.BattleConfirm, ConfirmPosition);
-            _inputService.BindActionPerformed(ControllerState.Gameplay, GameComponent.Generic, CancelPosition);
-            _inputService.BindActionPerformed(ControllerState.Gameplay, GameComponent.Shoot, MarkPosition);
+            _inputService.BindActionPerformed(ActionMappings.BattleMode, GameComponent.Battle, SelectPosition);
+            _inputService.BindActionPerformed(ActionMappings.BattleMode, GameComponent.BattleConfirm, ConfirmPosition);
+            _inputService.BindActionPerformed(ActionMappings.BattleMode, GameComponent.Generic, CancelPosition);
+            _inputService.BindActionPerformed(ActionMappings.BattleMode, GameComponent.Shoot, MarkPosition);
             
             _playerLockedDecisionMarker = _markerManager.GetMarkerInstance();
             _playerDecisionMarker = _markerManager.GetMarkerInstance();

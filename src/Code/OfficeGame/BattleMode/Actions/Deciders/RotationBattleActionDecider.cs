@@ -67,20 +67,20 @@ namespace Code.OfficeGame.BattleMode.Actions.Deciders
             _playerLockedDecisionMarker.Toggle(false);
             _markerManager.ReleaseMarkerInstance(_playerLockedDecisionMarker);
 
-            _inputService.UnbindActionPerformed(ControllerState.Gameplay, GameComponent.Battle, SelectRotation);
-            _inputService.UnbindActionPerformed(ControllerState.Gameplay, GameComponent.BattleConfirm, ConfirmRotation);
-            _inputService.UnbindActionPerformed(ControllerState.Gameplay, GameComponent.Generic, CancelRotation);
-            _inputService.UnbindActionPerformed(ControllerState.Gameplay, GameComponent.Shoot, MarkPosition);
+            _inputService.UnbindActionPerformed(ActionMappings.BattleMode, GameComponent.Battle, SelectRotation);
+            _inputService.UnbindActionPerformed(ActionMappings.BattleMode, GameComponent.BattleConfirm, ConfirmRotation);
+            _inputService.UnbindActionPerformed(ActionMappings.BattleMode, GameComponent.Generic, CancelRotation);
+            _inputService.UnbindActionPerformed(ActionMappings.BattleMode, GameComponent.Shoot, MarkPosition);
             IsMounted = false;
         }
 
         public override void MountDecider(EntityProperties entityProperties)
         {
             if (IsMounted) return;
-            _inputService.BindActionPerformed(ControllerState.Gameplay, GameComponent.Battle, SelectRotation);
-            _inputService.BindActionPerformed(ControllerState.Gameplay, GameComponent.BattleConfirm, ConfirmRotation);
-            _inputService.BindActionPerformed(ControllerState.Gameplay, GameComponent.Generic, CancelRotation);
-            _inputService.BindActionPerformed(ControllerState.Gameplay, GameComponent.Shoot, MarkPosition);
+            _inputService.BindActionPerformed(ActionMappings.BattleMode, GameComponent.Battle, SelectRotation);
+            _inputService.BindActionPerformed(ActionMappings.BattleMode, GameComponent.BattleConfirm, ConfirmRotation);
+            _inputService.BindActionPerformed(ActionMappings.BattleMode, GameComponent.Generic, CancelRotation);
+            _inputService.BindActionPerformed(ActionMappings.BattleMode, GameComponent.Shoot, MarkPosition);
             
             _playerLockedDecisionMarker = _markerManager.GetMarkerInstance();
             _playerDecisionMarker = _markerManager.GetMarkerInstance();

@@ -1,7 +1,0 @@
-namespace Code.Infrastructure.Input
-{
-    public enum ActionMaps
-    {
-        Gameplay = (int)ActionMappings.OpenMovement
-    }
-}

@@ -1,7 +1,0 @@
-namespace Code.Infrastructure.Input
-{
-    public enum ControllerState
-    {
-        Gameplay = (int)ActionMappings.BattleMode
-    }
-}

@@ -1,8 +1,0 @@
-namespace Code.Infrastructure.Input.Events
-{
-    public enum PressType
-    {
-        Down,
-        Up
-    }
-}

@@ -1,7 +1,0 @@
-namespace Code.Infrastructure.Input
-{
-    public enum InputContext
-    {
-        MusicMinigame = (int)ActionMappings.MusicMinigame
-    }
-}
