@@ -23,7 +23,7 @@ namespace Code.Game
 	{
 		private Loading _ui2CamLoading;
 
-		private Container _thatRightContainer;
+		private Container _container;
 		private Canvas _canvas;
 
 		public void InstallBindings(ContainerBuilder containerBuilder)
@@ -43,7 +43,7 @@ namespace Code.Game
 				Resolution.Eager);
 
 			// scene loader
-			containerBuilder.RegisterType(typeof(CustomCustomSceneManager),
+			containerBuilder.RegisterType(typeof(CustomSceneManager),
 				new[]
 				{
 					typeof(ISceneLoader), typeof(ICustomSceneManagerInitializer), typeof(ISceneContainerManager)
@@ -139,8 +139,8 @@ namespace Code.Game
 		{
 			_ui2CamLoading = new Loading(2, () =>
 			{
-				Camera camera = _thatRightContainer.Resolve<CameraStateMachineContext>().cameraLoadedData.Camera;
-				IUIFactoryInitializer uiFactoryInitializer = _thatRightContainer.Resolve<IUIFactoryInitializer>();
+				Camera camera = _container.Resolve<CameraStateMachineContext>().cameraLoadedData.Camera;
+				IUIFactoryInitializer uiFactoryInitializer = _container.Resolve<IUIFactoryInitializer>();
 
 				uiFactoryInitializer.SetCanvasCamera(camera);
 			});
@@ -148,11 +148,11 @@ namespace Code.Game
 
 		private void Bootstrap(Container container)
 		{
-			_thatRightContainer = container;
+			_container = container;
 
 			new Loading(
 					0,
-					() => EssentialLoadEnded(_thatRightContainer)
+					() => EssentialLoadEnded(_container)
 				)
 				.AttachProcess(container.Resolve<ICustomSceneManagerInitializer>().LoadConfigs)
 				.AttachProcess(container.Resolve<IInputServiceInitializer>().LoadConfigs)
@@ -177,12 +177,12 @@ namespace Code.Game
 
 		private async UniTask InitializeCamera()
 		{
-			ICameraFactory cameraFactory = _thatRightContainer.Resolve<ICameraFactory>();
+			ICameraFactory cameraFactory = _container.Resolve<ICameraFactory>();
 
 			CameraStateMachineContext.CameraLoadedData cameraLoadedData = await cameraFactory.CreateCameraStateMachine();
-			_thatRightContainer.Resolve<CameraStateMachineContext>().cameraLoadedData = cameraLoadedData;
+			_container.Resolve<CameraStateMachineContext>().cameraLoadedData = cameraLoadedData;
 
-			CameraStateMachine csm = _thatRightContainer.Resolve<CameraStateMachine>();
+			CameraStateMachine csm = _container.Resolve<CameraStateMachine>();
 			await csm.SwitchState(CameraMode.None);
 			cameraFactory.CreateCameraStateMachineRunner(csm);
 			cameraLoadedData.Camera.GetUniversalAdditionalCameraData().renderPostProcessing = true;
@@ -191,7 +191,7 @@ namespace Code.Game
 
 		private async UniTask InitializeUIFactory()
 		{
-			IUIFactoryInitializer uiFactoryInitializer = _thatRightContainer.Resolve<IUIFactoryInitializer>();
+			IUIFactoryInitializer uiFactoryInitializer = _container.Resolve<IUIFactoryInitializer>();
 			await uiFactoryInitializer.LoadConfigs();
 			uiFactoryInitializer.SetCanvas(_canvas);
 			_ui2CamLoading.DoProgress();

@@ -1,5 +1,6 @@
 using Code.Game.Gameplay.Player;
 using Code.OfficeGame.BattleMode.Actions.Deciders;
+using Code.OfficeGame.BattleMode.Timeline;
 using UnityEngine;
 using UnityEngine.AI;
 
@@ -47,8 +48,8 @@ namespace Code.OfficeGame.BattleMode.Actions
                     return data;
                 }
                 
-                float totalSeconds     = 12.000001f;
-                data.TotalFrames       = Mathf.Max(2, Mathf.CeilToInt(angle / totalSeconds));
+                float degreesPerFrame  = TurnSpeedDegPerSec * BattleTimeline.TickDelta;
+                data.TotalFrames       = Mathf.Max(2, Mathf.CeilToInt(angle / degreesPerFrame));
                 return data;
             }
             
@@ -265,7 +266,7 @@ namespace Code.OfficeGame.BattleMode.Actions
             
             var effectiveLength = Mathf.Max(0f, totalLength - StoppingDistance);
             
-            var distancePerFrame = movementController.MaxStableMoveSpeed * (1f / 60f);
+            var distancePerFrame = movementController.MaxStableMoveSpeed * BattleTimeline.TickDelta;
             if (distancePerFrame <= 1e-4f)
                 return 0;
 

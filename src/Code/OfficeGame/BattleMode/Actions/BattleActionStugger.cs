@@ -2,6 +2,7 @@ using System.Linq;
 using Code.Game.Entities;
 using Code.Infrastructure.Utils;
 using Code.OfficeGame.BattleMode.Actions.Deciders;
+using Code.OfficeGame.BattleMode.Timeline;
 using UnityEngine;
 
 namespace Code.OfficeGame.BattleMode.Actions
@@ -53,7 +54,7 @@ namespace Code.OfficeGame.BattleMode.Actions
                 if(stuggerData.TransitionFrames <= 0)
                     stuggerData.TransitionFrames = _actionParameters.TransitionFrames;
                 
-                float transitionTime = stuggerData.TransitionFrames * (1f / 60f);
+                float transitionTime = stuggerData.TransitionFrames * BattleTimeline.TickDelta;
                 entity.SyncRootMotionToMotor();
                 entity.animator.applyRootMotion = false;
                 entity.animator.CrossFadeInFixedTime(StuggerStateHash, transitionTime);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Alchemy.Serialization;
+using Code.OfficeGame.BattleMode.Timeline;
 using UnityEngine;
 
 namespace Code.OfficeGame.BattleMode.HitBoxes
@@ -25,7 +26,7 @@ namespace Code.OfficeGame.BattleMode.HitBoxes
             var boxCollider = bodyParts[hitBoxPartType];
             var t           = boxCollider.transform;
 
-            HitboxDrawer.DrawBox(boxCollider, Color.red, 1f / 60f);
+            HitboxDrawer.DrawBox(boxCollider, Color.red, BattleTimeline.TickDelta);
 
             var worldCenter    = t.TransformPoint(boxCollider.center);
             var worldHalfSize  = Vector3.Scale(boxCollider.size * 0.5f, t.lossyScale);

@@ -156,7 +156,7 @@ namespace Code.OfficeGame.BattleMode.Timeline
                 {
                     _snapshotUtility.RestoreFromSnapshots(entities, _actionDecisionResults, _battleActionDatas);
                 
-                    await PlayTimelineUntilThatSpecific(entityId, ctx).AttachExternalCancellation(ctx);
+                    await PlayTimelineUntilEntityReady(entityId, ctx).AttachExternalCancellation(ctx);
                 }
             }
             finally
@@ -207,7 +207,7 @@ namespace Code.OfficeGame.BattleMode.Timeline
             }
         }
         
-        private async UniTask PlayTimelineUntilThatSpecific(EntityId specificEntityId, CancellationToken ctx)
+        private async UniTask PlayTimelineUntilEntityReady(EntityId specificEntityId, CancellationToken ctx)
         {
             float accumulator = 0f;
             while (!ctx.IsCancellationRequested)

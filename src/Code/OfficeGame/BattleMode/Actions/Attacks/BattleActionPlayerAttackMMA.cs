@@ -3,6 +3,7 @@ using Code.Game.Entities;
 using Code.Infrastructure.Particles;
 using Code.Infrastructure.Utils;
 using Code.OfficeGame.BattleMode.Actions.Deciders;
+using Code.OfficeGame.BattleMode.Timeline;
 using UnityEngine;
 
 namespace Code.OfficeGame.BattleMode.Actions.Attacks
@@ -40,7 +41,7 @@ namespace Code.OfficeGame.BattleMode.Actions.Attacks
                 entity.SyncRootMotionToMotor(true);
                 var animator = entity.animator;
                 animator.applyRootMotion = true;
-                float normalizedTransitionDuration = attackBattleActionData.TransitionFrames * (1f / 60f);
+                float normalizedTransitionDuration = attackBattleActionData.TransitionFrames * BattleTimeline.TickDelta;
                 animator.CrossFadeInFixedTime(_attackData.StateHash, normalizedTransitionDuration);
             }
             else if (attackBattleActionData.CurrentFrame <= attackBattleActionData.TransitionFrames &&

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using Code.Game.Gameplay.Player;
+using Code.OfficeGame.BattleMode.Timeline;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 
@@ -53,7 +54,7 @@ namespace Code.OfficeGame.BattleMode.Actions.HoloCopy
         public async UniTask Simulate(Func<HoloCop, float, bool> action, CancellationToken ctx)
         {
             _action = action;
-            const float step = 1f / 60f;
+            const float step = BattleTimeline.TickDelta;
             float accumulator = 0f;
             
             Snapshot(); 

@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 
 namespace Code.Infrastructure.SceneLoader
 {
-    public class CustomCustomSceneManager : ISceneLoader, ICustomSceneManagerInitializer, ISceneContainerManager
+    public class CustomSceneManager : ISceneLoader, ICustomSceneManagerInitializer, ISceneContainerManager
     {
         private readonly AssetReference _configReference;
         private readonly Dictionary<SceneId, AsyncOperationHandle<SceneInstance>> _loadedScenes = new();
@@ -19,7 +19,7 @@ namespace Code.Infrastructure.SceneLoader
 
         public ObservableDictionary<SceneId, Container> ScenesContainers { get; } = new();
 
-        public CustomCustomSceneManager(IConfigLocator configLocator)
+        public CustomSceneManager(IConfigLocator configLocator)
         {
             _configReference = configLocator.TryGetConfigAssetReference<ScenesSettings>();
         }
