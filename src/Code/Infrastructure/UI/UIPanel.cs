@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 
@@ -8,8 +10,8 @@ namespace Code.Infrastructure.UI
     {
         public UIPanelType PanelType { get; set; }
 
-        public abstract Cysharp.Threading.Tasks.UniTask Open(System.Threading.CancellationToken cts = default);
-        public abstract Cysharp.Threading.Tasks.UniTask Close(System.Threading.CancellationToken cts = default);
+        public abstract UniTask Open(CancellationToken cts = default);
+        public abstract UniTask Close(CancellationToken cts = default);
 
         public void Dispose()
         {

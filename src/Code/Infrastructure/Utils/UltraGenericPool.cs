@@ -22,8 +22,7 @@ namespace Code.Infrastructure.Utils
 
         private T CreateInstance()
         {
-            T instance = Object.Instantiate(Prefab);
-            return instance;
+            return Object.Instantiate(Prefab);
         }
 
         private void OnGetFromPool(T instance)

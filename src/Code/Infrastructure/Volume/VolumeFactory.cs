@@ -7,13 +7,14 @@ using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Rendering;
+using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace Code.Infrastructure.Volume
 {
     public class VolumeFactory : IDisposable, IVolumeFactory, IVolumeFactoryInitializer
     {
         private Dictionary<VolumeId, VolumeSettings> _configs;
-        private UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<System.Collections.Generic.IList<VolumeSettings>> _configsHandle;
+        private AsyncOperationHandle<IList<VolumeSettings>> _configsHandle;
         private string _configsLabel;
 
         public VolumeFactory(IConfigLocator configLocator)

@@ -1,5 +1,4 @@
 using System;
-using Code.Game.Minigames.MusicGame;
 
 namespace Code.Game.Minigames.MusicGame
 {
@@ -17,7 +16,7 @@ namespace Code.Game.Minigames.MusicGame
 
         public override int GetHashCode()
         {
-            return HashCode.Combine(sampleIndex, (int)type, laneIndex);
+            return HashCode.Combine(sampleIndex, type, laneIndex);
         }
     }
 }

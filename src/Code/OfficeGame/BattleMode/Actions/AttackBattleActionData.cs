@@ -7,7 +7,7 @@ namespace Code.OfficeGame.BattleMode.Actions
         
         public override BattleActionData GetSnapshot()
         {
-            var copy = new AttackBattleActionData
+            return new AttackBattleActionData
             {
                 TotalFrames     = TotalFrames,
                 Finished        = Finished,
@@ -15,8 +15,6 @@ namespace Code.OfficeGame.BattleMode.Actions
                 CurrentFrame    = CurrentFrame,
                 TransitionFrames = TransitionFrames,
             };
-
-            return copy;
         }
 
         public override void RestoreSnapshot(BattleActionData snapshot)

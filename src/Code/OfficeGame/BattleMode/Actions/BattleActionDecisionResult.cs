@@ -17,21 +17,18 @@ namespace Code.OfficeGame.BattleMode.Actions
 
         public override BattleActionDecisionResult GetSnapshot()
         {
-            var newData = new PositionBattleActionDeciderResult()
+            return new PositionBattleActionDeciderResult()
             {
                 Position = this.Position,
                 Rotation = this.Rotation,
                 ActionType = ActionType,
                 ResultCode = ResultCode
             };
-            return newData;
         }
 
         public override void RestoreSnapshot(BattleActionDecisionResult snapshot)
         {
-            if (snapshot is not PositionBattleActionDeciderResult) return;
-
-            var snapshotData = (PositionBattleActionDeciderResult)snapshot;
+            if (snapshot is not PositionBattleActionDeciderResult snapshotData) return;
 
             Position = snapshotData.Position;
             Rotation = snapshotData.Rotation;
@@ -46,14 +43,13 @@ namespace Code.OfficeGame.BattleMode.Actions
 
         public override BattleActionDecisionResult GetSnapshot()
         {
-            var newData = new RotationBattleActionDeciderResult()
+            return new RotationBattleActionDeciderResult()
             {
                 Rotation = this.Rotation,
 
                 ActionType = ActionType,
                 ResultCode = ResultCode
             };
-            return newData;
         }
 
         public override void RestoreSnapshot(BattleActionDecisionResult snapshot)
@@ -71,21 +67,18 @@ namespace Code.OfficeGame.BattleMode.Actions
         public int FrameCount;
         public override BattleActionDecisionResult GetSnapshot()
         {
-            var newData = new FrameBattleActionDeciderResult()
+            return new FrameBattleActionDeciderResult()
             {
                 FrameCount = this.FrameCount,
 
                 ActionType = ActionType,
                 ResultCode = ResultCode
             };
-            return newData;
         }
 
         public override void RestoreSnapshot(BattleActionDecisionResult snapshot)
         {
-            if (snapshot is not FrameBattleActionDeciderResult) return;
-
-            var snapshotData = (FrameBattleActionDeciderResult)snapshot;
+            if (snapshot is not FrameBattleActionDeciderResult snapshotData) return;
 
             FrameCount = snapshotData.FrameCount;
             ActionType = snapshotData.ActionType;
@@ -97,12 +90,11 @@ namespace Code.OfficeGame.BattleMode.Actions
     {
         public override BattleActionDecisionResult GetSnapshot()
         {
-            var newData = new AsIsBattleActionDeciderResult();
-
-            newData.ActionType = ActionType;
-            newData.ResultCode = ResultCode;
-
-            return newData;
+            return new AsIsBattleActionDeciderResult()
+            {
+                ActionType = ActionType,
+                ResultCode = ResultCode
+            };
         }
 
         public override void RestoreSnapshot(BattleActionDecisionResult snapshot)

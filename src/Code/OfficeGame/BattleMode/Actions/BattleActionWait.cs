@@ -40,12 +40,10 @@ namespace Code.OfficeGame.BattleMode.Actions
 
         public override BattleActionData MountAndGetFrames(EntityProperties entity, BattleActionDecisionResult result)
         {
-            var someData = new WaitBattleActionData()
+            return new WaitBattleActionData()
             {
                 WaitFrames = 120,
             };
-                
-            return someData;
         }
 
         public override void Finish(EntityProperties entity, BattleActionData actionData, BattleActionDecisionResult result)

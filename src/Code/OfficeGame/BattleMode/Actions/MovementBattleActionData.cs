@@ -27,7 +27,7 @@ namespace Code.OfficeGame.BattleMode.Actions
                 System.Array.Copy(Corners, cornersCopy, Corners.Length);
             }
 
-            var copy = new MovementBattleActionData
+            return new MovementBattleActionData
             {
                 TotalFrames       = TotalFrames,
                 Finished          = Finished,
@@ -42,8 +42,6 @@ namespace Code.OfficeGame.BattleMode.Actions
                 
                 CurrentFrame = CurrentFrame,
             };
-
-            return copy;
         }
 
         public override void RestoreSnapshot(BattleActionData snapshot)

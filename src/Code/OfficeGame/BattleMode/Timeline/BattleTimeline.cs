@@ -6,6 +6,7 @@ using Code.Game.OfficeGame.BattleMode;
 using Code.Infrastructure.Camera;
 using Code.OfficeGame.BattleMode.Actions;
 using Code.OfficeGame.BattleMode.Actions.Deciders;
+using Code.OfficeGame.BattleMode.Snapshots;
 using Code.OfficeGame.BattleMode.UI;
 using Cysharp.Threading.Tasks;
 using KinematicCharacterController;
@@ -32,7 +33,7 @@ namespace Code.OfficeGame.BattleMode.Timeline
         private Dictionary<EntityId, BattleActionData> _battleActionDatas = new();
         private Dictionary<EntityId, BattleActionDecisionResult> _actionDecisionResults = new();
         private BattleActionDecisionPanel _battleActionDecisionPanel;
-        private Code.OfficeGame.BattleMode.Snapshots.SnapshotUtilityNonStatic _snapshotUtility = new();
+        private SnapshotUtilityNonStatic _snapshotUtility = new();
         
         private CameraStateMachine _cameraStateMachine;
         private SemaphoreSlim _preview = new(1, 1);

@@ -1,4 +1,3 @@
-using Code.OfficeGame.BattleMode.Actions;
 using Cysharp.Threading.Tasks;
 
 namespace Code.OfficeGame.BattleMode.Actions.Deciders

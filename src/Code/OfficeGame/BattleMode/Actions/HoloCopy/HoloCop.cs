@@ -24,7 +24,7 @@ namespace Code.OfficeGame.BattleMode.Actions.HoloCopy
         public MovementController Controller => movementController;
         public Animator Animator => animator;
 
-        // 1. Снимаем слепок с оригинала в самой точке входа
+        // Снимаем слепок с оригинала в самой точке входа
         private void Snapshot()
         {
             _initialMotorPosition = originMotor.TransientPosition;
@@ -39,7 +39,7 @@ namespace Code.OfficeGame.BattleMode.Actions.HoloCopy
             animator.Update(0f); 
         }
 
-        // 2. Возвращаем состояние к слепку
+        // Возвращаем состояние к слепку
         private void ReturnToSnapshot()
         {
             animator.Play(_initialAnimationState, 0, _initialNormalizedTime);
