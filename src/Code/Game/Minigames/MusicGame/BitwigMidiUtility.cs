@@ -214,7 +214,7 @@ namespace Code.Game.Minigames.MusicGame
             do
             {
                 b = data[offset++];
-                val = (val << 7) | (b & 0x7F);
+                val = (val << 7) | (byte)(b & 0x7F);
             } while ((b & 0x80) != 0);
             return val;
         }
